@@ -13,7 +13,7 @@ namespace EvriNia.Survivors.Rasputin.Components
     /// Opens a case once per stage: rolls a luck-weighted tier and a variant of that tier, plays the reel, then grants it.
     /// The result is recorded per master, so a respawn in the same stage re-grants the same case instead of rolling again.
     /// </summary>
-    public class CaseOpeningController : MonoBehaviour
+    public partial class CaseOpeningController : MonoBehaviour
     {
         private RoR2.CharacterBody body;
         private bool handledThisBody;

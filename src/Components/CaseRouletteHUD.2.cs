@@ -5,7 +5,7 @@ namespace EvriNia.Survivors.Rasputin.Components
 {
     // Case-opening reel: tiles spin, then decelerate so the won tier lands under the marker,
     // followed by a result banner.
-    public class CaseRouletteHUD : MonoBehaviour
+    public partial class CaseRouletteHUD : MonoBehaviour
     {
         /// <summary>
         /// This creates a standalone overlay that spins until Resolve is called, or destroys itself

@@ -1,59 +1,62 @@
-using EntityStates;
-using RoR2;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
+using EntityStates;
+using RoR2;
 using EvriNia.Survivors.Rasputin.Components;
 
 namespace EvriNia.Survivors.Rasputin.SkillStates
 {
-    /// <summary>
-    /// Blinks behind a target, lands seven slashes and ends with a backstab that can execute a
-    /// weakened enemy.
-    /// </summary>
+    // Blinks behind the tracked enemy, lands a flurry of strikes ending in a backstab,
+    // and executes the target if its health has dropped below the threshold.
     public class ButterflyExecution : BaseSkillState
     {
-        public static float blinkTime = 0.12f;
-        public static float flurryDuration = 0.85f;
-        public static float backstabPause = 0.12f;
-        public static float totalDuration = 1.30f;
-        private static int TotalHits => 7;
+        public static float blinkTime = 0.05f;
+        public static float flurryDuration = 0.6f;
+        public static float backstabPause = 0.08f;
+        public static float totalDuration = 0.95f;
+        public static float maxStickSpeed = 80f;
 
         private HurtBox target;
         private int hitsDone;
         private float nextHitTime;
         private float hitInterval;
         private bool arrivalFx;
+        private bool stickToTarget;
+        private Vector3 stickOffset;
+
+        private static int TotalHits => 7;
 
         public override void OnEnter()
         {
             base.OnEnter();
-            // With the defaults, six gaps over 0.85s make hitInterval about 0.142s.
+            // Seven hits spread over the flurry give six gaps: 0.6 / 6 = 0.1 s between strikes.
             hitInterval = flurryDuration / (TotalHits - 1);
-            // The first hit lands half an interval after the blink, at about 0.191s.
+            // The first strike lands half an interval after the blink, at 0.05 + 0.05 = 0.1 s.
             nextHitTime = blinkTime + hitInterval * 0.5f;
-
-            // Only the authority picks the target. Others receive it through OnSerialize and
-            // OnDeserialize.
             if (isAuthority)
             {
                 var tracker = GetComponent<RasputinTracker>();
                 target = tracker ? tracker.GetTrackingTarget() : null;
-                // If the tracked target is missing or dead, the enemy under the aim is used
-                // instead.
-                if (!Alive(target))
-                    target = RasputinTargeting.AimedEnemy(this.characterBody, GetAimRay(), 45f, 30f);
+                // A dead or missing tracked target falls back to the enemy nearest the aim, within
+                // 45 degrees and 30 units.
+                if (!Alive(target)) target = RasputinTargeting.AimedEnemy(characterBody, GetAimRay(), 45f, 30f);
             }
-
             PlayAnimation("FullBody, Override", "Execution", "Special.playbackRate", totalDuration, 0f);
-            Util.PlaySound("Play_huntress_shift_mini_blink", this.gameObject);
+            Util.PlaySound("Play_huntress_shift_mini_blink", gameObject);
             SpawnBlinkEffect();
-
-            // The buff lasts 0.25s past totalDuration so it is still active when the state ends.
             if (NetworkServer.active)
-                this.characterBody.AddTimedBuff(RoR2.RoR2Content.Buffs.HiddenInvincibility, totalDuration + 0.25f);
-
-            if (isAuthority && Alive(target))
-                BlinkBehind(target);
+            {
+                // Invincibility outlasts the state by 0.25 s so the exit and the forced remaining
+                // hits happen while untouchable.
+                characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, totalDuration + 0.25f);
+                // The stun outlasts the state by a second so the target cannot turn around during
+                // the flurry.
+                Stun(target, totalDuration + 1f);
+            }
+            // Only the authority moves the body; other clients see the blink through the network
+            // transform.
+            if (isAuthority && Alive(target)) BlinkBehind(target);
         }
 
         private static bool Alive(HurtBox h) => h && h.healthComponent && h.healthComponent.alive;
@@ -61,198 +64,211 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
         private void SpawnBlinkEffect()
         {
             if (RasputinAssets.blinkEffect)
+            {
                 EffectManager.SpawnEffect(RasputinAssets.blinkEffect, new EffectData
                 {
-                    origin = this.characterBody ? this.characterBody.corePosition : this.transform.position,
-                    rotation = Util.QuaternionSafeLookRotation(this.characterDirection ? this.characterDirection.forward : this.transform.forward)
+                    origin = characterBody ? characterBody.corePosition : transform.position,
+                    rotation = Util.QuaternionSafeLookRotation(characterDirection ? characterDirection.forward : transform.forward)
                 }, false);
+            }
         }
 
         private void BlinkBehind(HurtBox hurtBox)
         {
-            var enemyBody = hurtBox.healthComponent.body;
-            if (!enemyBody) return;
+            CharacterBody target = hurtBox.healthComponent.body;
+            if (!target) return;
 
-            Vector3 enemyPos = enemyBody.corePosition;
+            Vector3 center = target.corePosition;
+            // Sit on the target's back so the strike reads as from behind.
+            Vector3 away = -(target.characterDirection ? target.characterDirection.forward : target.transform.forward);
+            // Flattened so the attacker lands level with the target, not above or below it on a
+            // slope.
+            away.y = 0f;
+            Vector3 approachFlat = transform.position - center;
+            approachFlat.y = 0f;
+            // A target facing straight up or down has no usable facing, so the side the attacker
+            // came from is used instead.
+            if (away.sqrMagnitude < 0.01f) away = approachFlat.sqrMagnitude > 0.01f ? -approachFlat : -transform.forward;
+            away.Normalize();
+            Vector3 right = Vector3.Cross(Vector3.up, away);
 
-            // Behind means opposite the enemy's facing, kept horizontal.
-            Vector3 back = -(enemyBody.characterDirection ? enemyBody.characterDirection.forward : enemyBody.transform.forward);
-            back.y = 0f;
-            Vector3 toMe = this.transform.position - enemyPos;
-            toMe.y = 0f;
-            // If the enemy faces straight up or down, use the far side of the enemy from us. If we
-            // are directly above it, use our own back direction.
-            if (back.sqrMagnitude < 0.01f)
-                back = toMe.sqrMagnitude > 0.01f ? -toMe : -this.transform.forward;
-            back.Normalize();
-
-            Vector3 side = Vector3.Cross(Vector3.up, back);
-            float distance = enemyBody.radius + 1.6f;
-            // Spots are tried in order: behind, either side, then our own side. The last one is
-            // kept if every spot is blocked.
-            Vector3[] angles = { back, side, -side, toMe.sqrMagnitude > 0.01f ? toMe.normalized : -back };
-
-            Vector3 best = enemyPos + angles[angles.Length - 1] * distance;
-            foreach (Vector3 a in angles)
+            float distance = target.radius + 1.6f;
+            Vector3[] candidates =
             {
-                Vector3 candidate = enemyPos + a * distance;
-                // The line runs 0.6 past the spot so there is clearance beyond it.
-                if (!Physics.Linecast(enemyPos, candidate + (a * 0.6f), LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+                away,
+                right,
+                -right,
+                approachFlat.sqrMagnitude > 0.01f ? approachFlat.normalized : -away
+            };
+
+            // If every side is walled off, the last candidate is used: the side the attacker
+            // approached from.
+            Vector3 destination = center + candidates[candidates.Length - 1] * distance;
+            foreach (Vector3 direction in candidates)
+            {
+                Vector3 probe = center + direction * distance;
+                // The probe runs 0.6 past the landing point so there is room for the attacker's
+                // own body.
+                if (!Physics.Linecast(center, probe + direction * 0.6f, RoR2.LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
                 {
-                    best = candidate;
+                    destination = probe;
                     break;
                 }
             }
 
-            // best is a core position, so add our transform-to-core offset to turn it into a
-            // transform position.
-            Vector3 estimatedDestination = best + (this.transform.position - this.characterBody.corePosition);
-            Vector3 finalPosition = estimatedDestination;
+            // Keeps the offset between the attacker's root and core so the core, not the feet,
+            // lands on the chosen spot.
+            Vector3 attackerOffset = transform.position - characterBody.corePosition;
+            Vector3 wanted = destination + attackerOffset;
+            // Against a grounded target the attacker is snapped onto the floor below the spot,
+            // half a capsule up, so it does not hang in the air.
+            if (target.characterMotor && target.characterMotor.isGrounded && characterMotor)
+            {
+                RaycastHit hit;
+                if (Physics.Raycast(destination + Vector3.up * 1.5f, Vector3.down, out hit, 8f, RoR2.LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+                    wanted = hit.point + Vector3.up * (characterMotor.capsuleHeight * 0.5f + 0.05f);
+            }
+            TeleportHelper.TeleportGameObject(gameObject, wanted);
+            if (characterMotor) characterMotor.velocity = Vector3.zero;
 
-            var enemyMotor = enemyBody ? enemyBody.characterMotor : null;
-            var stepUpMotor = this.characterMotor;
-            // Snap to the floor only when the enemy is grounded. Cast down from 1.5 above the spot
-            // over 8 units, then put the capsule half its height plus 0.05 above the hit.
-            if (enemyMotor && enemyMotor.isGrounded && stepUpMotor &&
-                Physics.Raycast(best + Vector3.up * 1.5f, Vector3.down, out RaycastHit hit, 8f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
-                finalPosition = hit.point + Vector3.up * (stepUpMotor.capsuleHeight * 0.5f + 0.05f);
+            // Recorded relative to the target's core so the attacker follows it if it keeps
+            // moving.
+            stickOffset = wanted - target.corePosition;
+            stickToTarget = true;
+        }
 
-            TeleportHelper.TeleportGameObject(this.gameObject, finalPosition);
-
-            // Clear momentum so the body does not slide off the arrival point.
-            if (this.characterMotor)
-                this.characterMotor.velocity = Vector3.zero;
+        private static void Stun(HurtBox hurtBox, float duration)
+        {
+            if (!Alive(hurtBox) || !hurtBox.healthComponent.body) return;
+            SetStateOnHurt stateOnHurt = hurtBox.healthComponent.body.GetComponent<SetStateOnHurt>();
+            if (stateOnHurt && stateOnHurt.canBeStunned) stateOnHurt.SetStun(duration);
         }
 
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-
-            // Hold the body in place for the whole flurry.
-            if (this.characterMotor)
-                this.characterMotor.velocity = Vector3.zero;
-
-            if (target && this.characterDirection)
+            if (characterMotor)
             {
-                Vector3 toTarget = target.transform.position - this.transform.position;
-                toTarget.y = 0f;
-                if (toTarget.sqrMagnitude > 0.01f)
-                    this.characterDirection.forward = toTarget.normalized;
+                Vector3 pull = Vector3.zero;
+                CharacterBody tb = Alive(target) ? target.healthComponent.body : null;
+                if (isAuthority && stickToTarget && tb)
+                {
+                    Vector3 desired = tb.corePosition + stickOffset;
+                    // Velocity that closes the gap in one physics step, capped so a teleporting
+                    // target cannot fling the attacker.
+                    pull = (desired - transform.position) / Time.fixedDeltaTime;
+                    pull = Vector3.ClampMagnitude(pull, maxStickSpeed);
+                }
+                // Without a stick target the velocity is zeroed each step, so the attacker hovers
+                // in place during the flurry.
+                characterMotor.velocity = pull;
             }
-
-            // The second blink effect marks the arrival at blinkTime.
+            if (target && characterDirection)
+            {
+                Vector3 flatToTarget = target.transform.position - transform.position;
+                flatToTarget.y = 0f;
+                if (flatToTarget.sqrMagnitude > 0.01f) characterDirection.forward = flatToTarget.normalized;
+            }
             if (!arrivalFx && fixedAge >= blinkTime)
             {
                 arrivalFx = true;
                 SpawnBlinkEffect();
             }
-
-            // A while loop so a long tick still delivers every hit that is due. The gap before the
-            // backstab adds backstabPause. Hits land at about 0.19, 0.33, 0.47, 0.62, 0.76 and
-            // 0.90s, and the backstab at about 1.16s.
+            // A loop, not an if, so a long frame still fires every hit that came due.
             while (hitsDone < TotalHits && fixedAge >= nextHitTime)
             {
                 bool backstab = hitsDone == TotalHits - 1;
                 Slash(backstab);
                 hitsDone++;
+                // The gap before the last hit, the backstab, gets an extra 0.08 s pause.
                 nextHitTime += hitsDone == TotalHits - 1 ? hitInterval + backstabPause : hitInterval;
             }
-
-            if (isAuthority && fixedAge >= totalDuration)
-                this.outer.SetNextStateToMain();
+            if (isAuthority && fixedAge >= totalDuration) outer.SetNextStateToMain();
         }
 
-        /// <summary>
-        /// Sound and effects play on every peer. Only the server deals damage.
-        /// </summary>
         private void Slash(bool backstab)
         {
-            Util.PlaySound(backstab ? "Play_merc_m1_hard_swing" : "HenrySwordSwing", this.gameObject);
-            if (RasputinAssets.swordSwingEffect)
-                EffectManager.SimpleMuzzleFlash(RasputinAssets.swordSwingEffect, this.gameObject, hitsDone % 2 == 0 ? "SwingLeft" : "SwingRight", false);
-            if (NetworkServer.active)
-                ServerHit(backstab);
+            Util.PlaySound(backstab ? "Play_merc_m1_hard_swing" : "HenrySwordSwing", gameObject);
+            if (RasputinAssets.swordSwingEffect) EffectManager.SimpleMuzzleFlash(RasputinAssets.swordSwingEffect, gameObject, (hitsDone % 2 == 0) ? "SwingLeft" : "SwingRight", false);
+            if (NetworkServer.active) ServerHit(backstab);
         }
 
         private void ServerHit(bool backstab)
         {
-            // If the target died mid-flurry, the server retargets the nearest enemy within 12
-            // units. If none is found, the hit is skipped.
+            // If the execution target is already gone, re-acquire the nearest living enemy.
             if (!Alive(target))
             {
-                target = System.Linq.Enumerable.FirstOrDefault(RasputinTargeting.NearbyEnemies(this.characterBody, this.characterBody.corePosition, 12f, 1));
+                // Re-targets only within 12 units of the attacker and takes just one enemy.
+                target = RasputinTargeting.NearbyEnemies(characterBody, characterBody.corePosition, 12f, 1).FirstOrDefault();
                 if (!Alive(target)) return;
             }
-
-            var healthComponent = target.healthComponent;
-            CharacterBody body = healthComponent.body;
-            Vector3 hitPoint = target.transform.position;
-            Vector3 dirOut = (hitPoint - this.characterBody.corePosition).normalized;
+            HealthComponent hc = target.healthComponent;
+            CharacterBody body = hc.body;
+            Vector3 hitPosition = target.transform.position;
+            Vector3 awayFromAttacker = (hitPosition - characterBody.corePosition).normalized;
             bool crit = RollCrit();
-
-            var info = new DamageInfo
+            DamageInfo info = new DamageInfo
             {
-                attacker = this.gameObject,
-                inflictor = this.gameObject,
-                damage = damageStat * (backstab ? 6.0f : 1.5f),
+                attacker = gameObject,
+                inflictor = gameObject,
+                damage = damageStat * (backstab ? 6f : 1.5f),
                 crit = crit,
                 procCoefficient = backstab ? 1f : 0.7f,
-                position = hitPoint,
-                force = dirOut * (backstab ? 1500f : 100f),
-                damageType = DamageTypeCombo.GenericSpecial,
+                position = hitPosition,
+                force = backstab ? awayFromAttacker * 1500f : Vector3.zero,
+                damageType = new DamageTypeCombo(DamageType.Stun1s, DamageTypeExtended.Generic, DamageSource.Special),
                 damageColorIndex = DamageColorIndex.Default
             };
-            healthComponent.TakeDamage(info);
-            // Raise the on-hit events next to TakeDamage so on-hit effects also fire for this hit.
-            GlobalEventManager.instance.OnHitEnemy(info, healthComponent.gameObject);
-            GlobalEventManager.instance.OnHitAll(info, healthComponent.gameObject);
+            hc.TakeDamage(info);
+
+            // TakeDamage alone does not fire on-hit item effects, so both hooks are raised by
+            // hand.
+            GlobalEventManager.instance.OnHitEnemy(info, hc.gameObject);
+            GlobalEventManager.instance.OnHitAll(info, hc.gameObject);
 
             if (RasputinAssets.swordHitImpactEffect)
-                EffectManager.SimpleImpactEffect(RasputinAssets.swordHitImpactEffect, hitPoint, -dirOut, true);
+                EffectManager.SimpleImpactEffect(RasputinAssets.swordHitImpactEffect, hitPosition, -awayFromAttacker, true);
             if (RasputinAssets.swordHitSoundEvent)
-                EffectManager.SimpleSoundEffect(RasputinAssets.swordHitSoundEvent.index, hitPoint, true);
+                EffectManager.SimpleSoundEffect(RasputinAssets.swordHitSoundEvent.index, hitPosition, true);
 
-            if (backstab && body)
+            // Only the backstab can rip and execute.
+            if (!backstab || !body) return;
+
+            RasputinKit.Rip(body, characterBody, crit, DamageSource.Special);
+            // The rip may already have killed the target; no execute on a corpse.
+            if (!hc.alive) return;
+
+            // The tier is clamped so it always indexes the three-entry threshold table.
+            int tier = Mathf.Clamp(RasputinKit.CaseTier(characterBody), 0, 2);
+            float threshold = RasputinStaticValues.executeThreshold[tier];
+            // Bosses and champions need half the usual health fraction, so 0.2 becomes 0.1.
+            if (body.isBoss || body.isChampion) threshold *= 0.5f;
+
+            if (hc.combinedHealthFraction <= threshold)
             {
-                // Rip is applied before the execute check, so it can lower health below the
-                // threshold.
-                RasputinKit.Rip(body, this.characterBody, crit, DamageSource.Special);
-
-                if (!healthComponent.alive) return;
-
-                // Clamped to 0..2 because it indexes executeThreshold. Bosses and champions must
-                // drop to half that fraction.
-                int tier = Mathf.Clamp(RasputinKit.CaseTier(this.characterBody), 0, 2);
-                float threshold = RasputinStaticValues.executeThreshold[tier];
-                if (body.isBoss || body.isChampion) threshold *= 0.5f;
-                if (healthComponent.combinedHealthFraction > threshold) return;
-
-                // Twice the full combined health plus barrier, with armor, block and one-shot
-                // protection bypassed, so the target dies. A proc coefficient of 0 keeps this hit
-                // from triggering procs.
-                var execute = new DamageInfo
+                DamageInfo executeHit = new DamageInfo
                 {
-                    attacker = this.gameObject,
-                    inflictor = this.gameObject,
-                    damage = healthComponent.fullCombinedHealth * 2f + healthComponent.barrier,
+                    attacker = gameObject,
+                    inflictor = gameObject,
+                    damage = hc.fullCombinedHealth * 2f + hc.barrier,
                     crit = false,
                     procCoefficient = 0f,
-                    position = hitPoint,
+                    position = hitPosition,
                     force = Vector3.zero,
-                    damageType = new DamageTypeCombo((DamageTypeCombo)(DamageType.BypassArmor | DamageType.BypassOneShotProtection | DamageType.BypassBlock), DamageTypeExtended.Generic, DamageSource.Special),
-                    damageColorIndex = DamageColorIndex.Void
+                    damageType = new DamageTypeCombo(DamageType.BypassArmor | DamageType.BleedOnHit | DamageType.BypassBlock, DamageTypeExtended.Generic, DamageSource.Special),
+                    damageColorIndex = DamageColorIndex.Heal
                 };
-                healthComponent.TakeDamage(execute);
+                hc.TakeDamage(executeHit);
                 if (RasputinAssets.executeEffect)
-                    EffectManager.SpawnEffect(RasputinAssets.executeEffect, new EffectData { origin = hitPoint, scale = body.radius }, true);
+                    EffectManager.SpawnEffect(RasputinAssets.executeEffect, new EffectData { origin = hitPosition, scale = body.radius }, true);
             }
         }
 
         public override void OnExit()
         {
-            // If the state ends early while the user is alive, the server lands the remaining hits
-            // at once. The last of them is still the backstab.
-            if (NetworkServer.active && !this.outer.destroying && this.characterBody && this.characterBody.healthComponent && this.characterBody.healthComponent.alive)
+            // An interrupted flurry still lands every remaining hit, the backstab included, unless
+            // the attacker is dead or the object is being destroyed.
+            if (NetworkServer.active && !outer.destroying && characterBody && characterBody.healthComponent && characterBody.healthComponent.alive)
             {
                 while (hitsDone < TotalHits)
                 {
@@ -260,20 +276,21 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
                     hitsDone++;
                 }
             }
-            // A small upward pop on leaving the flurry.
-            if (isAuthority && this.characterMotor) this.characterMotor.velocity = Vector3.up * 6f;
+            // A small upward pop on exit so the attacker does not stay stuck to the target's side.
+            if (isAuthority && characterMotor) characterMotor.velocity = Vector3.up * 6f;
             base.OnExit();
         }
 
-        /// <summary>
-        /// Only a Death-priority interrupt can end the flurry early.
-        /// </summary>
-        public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Death;
+        public override InterruptPriority GetMinimumInterruptPriority()
+        {
+            // Only death can interrupt, so the flurry and execute always finish.
+            return InterruptPriority.Death;
+        }
 
         public override void OnSerialize(NetworkWriter writer)
         {
             base.OnSerialize(writer);
-            // The target is sent so that every peer strikes the same enemy.
+            // The target travels with the state so clients aim and face the same enemy.
             writer.Write(HurtBoxReference.FromHurtBox(target));
         }
 

@@ -6,15 +6,13 @@ using UnityEngine.Networking;
 
 namespace EvriNia.Survivors.Rasputin.SkillStates
 {
-    /// <summary>
-    /// A short dash along a blend of aim and move input that throws homing knives partway through.
-    /// </summary>
     public class FlipDash : BaseSkillState
     {
-        public static float dodgeFOV = global::EntityStates.Commando.DodgeState.dodgeFOV;
         /// <summary>
-        /// The override applies to a single dash and is then cleared.
+        /// Copied at load so the dash's opening FOV matches the vanilla dodge.
         /// </summary>
+        public static float dodgeFOV = EntityStates.Commando.DodgeState.dodgeFOV;
+
         public static Vector3? debugDirectionOverride;
         public static bool debugNoKnives;
 
@@ -26,159 +24,168 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
         public override void OnEnter()
         {
             base.OnEnter();
-            // Only the authority computes the direction. Other peers get it through serialization.
+            // Only the authority picks a direction; other peers get it through OnSerialize.
             if (isAuthority) dashDirection = ComputeDirection();
-            // Remember whether we set the flag, so OnExit removes only what this state added.
-            if (this.characterBody && (this.characterBody.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) == 0)
+
+            // Fall immunity is added only when absent, and the flag records that, so exit never
+            // strips an immunity from elsewhere.
+            if (characterBody && (characterBody.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) == 0)
             {
-                this.characterBody.bodyFlags |= CharacterBody.BodyFlags.IgnoreFallDamage;
+                characterBody.bodyFlags |= CharacterBody.BodyFlags.IgnoreFallDamage;
                 addedFallImmunity = true;
             }
+
             RecalculateSpeed();
             ApplyVelocity();
+
+            // Dashes aimed noticeably upward play the flip instead of the dash.
             bool upward = dashDirection.y > 0.35f;
             PlayAnimation("FullBody, Override", upward ? "FlipUp" : "Dash", "Dash.playbackRate", 0.6f, 0f);
-            Util.PlaySound("HenryRoll", this.gameObject);
+            Util.PlaySound("HenryRoll", gameObject);
+
             if (NetworkServer.active)
             {
-                this.characterBody.AddTimedBuff(RasputinBuffs.armorBuff, 1.2f);
-                this.characterBody.AddTimedBuff(RoR2.RoR2Content.Buffs.HiddenInvincibility, 0.4f);
+                characterBody.AddTimedBuff(RasputinBuffs.armorBuff, 1.2f);
+                characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, 0.4f);
             }
         }
 
         private Vector3 ComputeDirection()
         {
+            // A one-shot override direction is consumed when set.
             if (debugDirectionOverride.HasValue)
             {
                 Vector3 forced = debugDirectionOverride.Value.normalized;
                 debugDirectionOverride = null;
                 return forced;
             }
-            Vector3 aim = this.inputBank ? this.inputBank.aimDirection : this.transform.forward;
-            Vector3 move = this.inputBank ? this.inputBank.moveVector : Vector3.zero;
-            Vector3 fallback = this.characterDirection ? this.characterDirection.forward : this.transform.forward;
-            bool grounded = this.characterMotor && this.characterMotor.isGrounded;
-            return DashDirection(aim, move, fallback, grounded);
+
+            Vector3 aimDirection = inputBank ? inputBank.aimDirection : transform.forward;
+            Vector3 moveVector = inputBank ? inputBank.moveVector : Vector3.zero;
+            Vector3 facing = characterDirection ? characterDirection.forward : transform.forward;
+            bool grounded = characterMotor && characterMotor.isGrounded;
+            return DashDirection(aimDirection, moveVector, facing, grounded);
         }
 
-        /// <summary>
-        /// With no move input, dash along the aim. With input, the horizontal part follows the move
-        /// direction, scaled by the aim's horizontal length. Pitch is kept in proportion to how
-        /// closely the move matches the aim, from 35% up to 100%. For example, aim.y 0.5 with a
-        /// sideways move gives a horizontal part of 0.866 and a vertical part of 0.175. A backward
-        /// move gives no vertical part.
-        /// </summary>
+        // No movement input dashes along the aim; otherwise the dash follows the movement input horizontally,
+        // takes its height from the aim scaled by how far forward the input points, and stays level when grounded.
         public static Vector3 DashDirection(Vector3 aim, Vector3 move, Vector3 fallbackForward, bool grounded)
         {
             if (aim.sqrMagnitude < 1e-6f) aim = fallbackForward;
             aim.Normalize();
-
-            Vector3 flatAim = new Vector3(aim.x, 0f, aim.z);
-            // These fallbacks cover aiming straight up or down.
-            if (flatAim.sqrMagnitude < 0.0001f) flatAim = new Vector3(fallbackForward.x, 0f, fallbackForward.z);
-            if (flatAim.sqrMagnitude < 0.0001f) flatAim = Vector3.forward;
-            flatAim.Normalize();
+            Vector3 W = new Vector3(aim.x, 0f, aim.z);
+            if (W.sqrMagnitude < 1e-4f) W = new Vector3(fallbackForward.x, 0f, fallbackForward.z);
+            if (W.sqrMagnitude < 1e-4f) W = Vector3.forward;
+            W.Normalize();
 
             move.y = 0f;
-            Vector3 direction;
+            Vector3 D;
             if (move.sqrMagnitude < 0.01f)
             {
-                direction = aim;
+                D = aim;
             }
             else
             {
-                Vector3 m = move.normalized;
-                float pitch = Mathf.Clamp(aim.y, -1f, 1f);
-                float lean = Mathf.Sqrt(Mathf.Max(0f, 1f - pitch * pitch));
-                float alignment = Vector3.Dot(m, flatAim);
-                float verticalComponent = pitch * Mathf.Clamp01(0.35f + 0.65f * alignment);
-                direction = (m * lean + Vector3.up * verticalComponent).normalized;
+                Vector3 moveFlat = move.normalized;
+                float aimY = Mathf.Clamp(aim.y, -1f, 1f);
+                // Horizontal share of the aim, so aim 0.6 up leaves 0.8 for the flat part before
+                // normalising.
+                float planarScale = Mathf.Sqrt(Mathf.Max(0f, 1f - aimY * aimY));
+                float blend = Vector3.Dot(moveFlat, W);
+                // Input straight along the aim keeps the full height (1.0); sideways keeps 0.35;
+                // backward keeps none.
+                float forwardBias = Mathf.Clamp01(0.35f + 0.65f * blend);
+                float heightScale = aimY * forwardBias;
+                D = (moveFlat * planarScale + Vector3.up * heightScale).normalized;
             }
 
-            // A grounded dash never points down into the floor.
-            if (grounded && direction.y < 0f)
+            // On the ground a downward dash is flattened so it does not drive into the floor.
+            if (grounded && D.y < 0f)
             {
-                direction.y = 0f;
-                if (direction.sqrMagnitude < 0.01f) direction = flatAim;
-                direction.Normalize();
+                D.y = 0f;
+                if (D.sqrMagnitude < 0.01f) D = W;
+                D.Normalize();
             }
-            return direction;
+            return D;
         }
 
         private void RecalculateSpeed()
         {
-            // Speed falls from 6x to 2.5x move speed over 0.4s and then stays at 2.5x, because
-            // Lerp clamps t.
-            dashSpeed = this.moveSpeedStat * Mathf.Lerp(6f, 2.5f, fixedAge / 0.4f);
+            // Speed eases from 6x to 2.5x move speed over 0.4 s; Lerp clamps, so it stays 2.5x
+            // after that.
+            dashSpeed = moveSpeedStat * Mathf.Lerp(6f, 2.5f, fixedAge / 0.4f);
         }
 
         private void ApplyVelocity()
         {
-            if (!this.characterMotor || dashDirection == Vector3.zero) return;
-            // Force the motor off the ground so an upward dash can lift off.
-            if (dashDirection.y > 0.05f) this.characterMotor.Motor.ForceUnground();
-            this.characterMotor.velocity = dashDirection * dashSpeed;
+            if (!characterMotor || dashDirection == Vector3.zero) return;
+            // An upward dash has to leave the ground, or the ground snap eats the vertical speed.
+            if (dashDirection.y > 0.05f) characterMotor.Motor.ForceUnground(0.1f);
+            characterMotor.velocity = dashDirection * dashSpeed;
         }
 
         public override void FixedUpdate()
         {
             base.FixedUpdate();
+
             RecalculateSpeed();
-            if (this.characterDirection && dashDirection != Vector3.zero)
+
+            if (characterDirection && dashDirection != Vector3.zero)
             {
-                Vector3 flat = new Vector3(dashDirection.x, 0f, dashDirection.z);
-                if (flat.sqrMagnitude > 0.01f)
-                    this.characterDirection.forward = flat.normalized;
+                Vector3 flatDirection = new Vector3(dashDirection.x, 0f, dashDirection.z);
+                if (flatDirection.sqrMagnitude > 0.01f) characterDirection.forward = flatDirection.normalized;
             }
-            if (this.cameraTargetParams)
-                this.cameraTargetParams.fovOverride = Mathf.Lerp(dodgeFOV, 60f, fixedAge / 0.4f);
+
+            if (cameraTargetParams)
+                cameraTargetParams.fovOverride = Mathf.Lerp(dodgeFOV, 60f, fixedAge / 0.4f);
+
             ApplyVelocity();
 
-            // Throw once at 0.14s. The sound plays everywhere, but only the authority spawns
-            // knives.
+            // Knives fly once, 0.14 s into the dash; the sound plays on every peer but only the
+            // authority spawns projectiles.
             if (!threw && fixedAge >= 0.14f) ThrowKnives();
 
-            if (isAuthority && fixedAge >= 0.4f)
-                this.outer.SetNextStateToMain();
+            if (isAuthority && fixedAge >= 0.4f) outer.SetNextStateToMain();
         }
 
         private void ThrowKnives()
         {
             threw = true;
-            Util.PlaySound("HenrySwordSwing", this.gameObject);
+            Util.PlaySound("HenrySwordSwing", gameObject);
+
             if (!isAuthority || !RasputinAssets.dashKnifeProjectilePrefab || debugNoKnives) return;
 
-            Vector3 origin = this.characterBody.corePosition + Vector3.up * 0.4f;
-            int knives = 6;
-            var targets = RasputinTargeting.NearbyEnemies(this.characterBody, origin, 45f, knives);
+            Vector3 origin = characterBody.corePosition + Vector3.up * 0.4f;
+            int knivesToThrow = 6;
+            var nearby = RasputinTargeting.NearbyEnemies(characterBody, origin, 45f, knivesToThrow);
             bool crit = RollCrit();
-
-            for (int i = 0; i < knives; i++)
+            for (int i = 0; i < knivesToThrow; i++)
             {
-                // Knives cycle through up to six targets. Each full pass over the targets turns
-                // its knives a further 12 degrees. With one target, the six knives fan out from -6
-                // to +54 degrees.
-                HurtBox target = targets.Count > 0 ? targets[i % targets.Count] : null;
-                Vector3 fireDir;
+                // With fewer enemies than knives, targets repeat round-robin: two enemies get
+                // three knives each.
+                HurtBox target = nearby.Count > 0 ? nearby[i % nearby.Count] : null;
+                Vector3 direction;
                 if (target)
                 {
-                    Vector3 toTarget = target.transform.position - origin;
-                    fireDir = toTarget.normalized;
-                    fireDir = Quaternion.AngleAxis(((i / Mathf.Max(1, targets.Count)) - 0.5f) * 12f, Vector3.up) * fireDir;
+                    direction = (target.transform.position - origin).normalized;
+                    // Integer division gives 0, 1 or 2 per pass, spreading repeat knives by 12
+                    // degrees steps around each target.
+                    direction = Quaternion.AngleAxis((i / Mathf.Max(1, nearby.Count) - 0.5f) * 12f, Vector3.up) * direction;
                 }
                 else
                 {
-                    // With no targets, the knives fly out in a ring at 60-degree steps.
-                    fireDir = Quaternion.Euler(0f, i * 360f / knives, 0f) * Vector3.forward;
+                    // With no enemy nearby, six knives fan out every 60 degrees around world
+                    // forward.
+                    direction = Quaternion.Euler(0f, (i * 360f) / knivesToThrow, 0f) * Vector3.forward;
                 }
 
                 ProjectileManager.instance.FireProjectile(new FireProjectileInfo
                 {
                     projectilePrefab = RasputinAssets.dashKnifeProjectilePrefab,
                     position = origin,
-                    rotation = Util.QuaternionSafeLookRotation(fireDir),
-                    owner = this.gameObject,
-                    damage = this.damageStat * 1.5f,
+                    rotation = Util.QuaternionSafeLookRotation(direction),
+                    owner = gameObject,
+                    damage = damageStat * 1.5f,
                     force = 150f,
                     crit = crit,
                     target = target ? target.gameObject : null
@@ -188,20 +195,23 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
 
         public override void OnExit()
         {
-            if (this.cameraTargetParams)
-                this.cameraTargetParams.fovOverride = -1f;
-            // On exit, carry 1.3x move speed along the dash direction.
-            if (isAuthority && this.characterMotor && dashDirection != Vector3.zero)
-                this.characterMotor.velocity = dashDirection * this.moveSpeedStat * 1.3f;
-            if (addedFallImmunity && this.characterBody)
-                this.characterBody.bodyFlags &= ~CharacterBody.BodyFlags.IgnoreFallDamage;
+            if (cameraTargetParams) cameraTargetParams.fovOverride = -1f;
+            if (isAuthority && characterMotor && dashDirection != Vector3.zero)
+            {
+                // Leaves the dash carrying 1.3x move speed so it does not stop dead.
+                characterMotor.velocity = dashDirection * moveSpeedStat * 1.3f;
+            }
+            if (addedFallImmunity && characterBody)
+                characterBody.bodyFlags &= ~CharacterBody.BodyFlags.IgnoreFallDamage;
             base.OnExit();
-            // Runs after base.OnExit so air control is restored last.
-            if (this.characterMotor)
-                this.characterMotor.disableAirControlUntilCollision = false;
+            // Set after base.OnExit so air control is back on once the dash ends.
+            if (characterMotor) characterMotor.disableAirControlUntilCollision = false;
         }
 
-        public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Death;
+        public override InterruptPriority GetMinimumInterruptPriority()
+        {
+            return InterruptPriority.Death;
+        }
 
         public override void OnSerialize(NetworkWriter writer)
         {

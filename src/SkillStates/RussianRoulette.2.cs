@@ -10,7 +10,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
     /// Skill state for the revolver gamble: the outcome is rolled on the server at entry and
     /// resolved once at the trigger time, or on exit if the state ends early.
     /// </summary>
-    public class RussianRoulette : BaseSkillState
+    public partial class RussianRoulette : BaseSkillState
     {
         public const byte Blank = 0;
         public const byte Bang = 1;

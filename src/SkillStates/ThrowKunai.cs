@@ -1,38 +1,40 @@
-using EntityStates;
 using EvriNia.Survivors.Rasputin.Components;
-using EvriNia.Survivors.Rasputin;
 using RoR2;
 using RoR2.Projectile;
 using UnityEngine;
+using UnityEngine.Networking;
+using EntityStates;
 
 namespace EvriNia.Survivors.Rasputin.SkillStates
 {
     /// <summary>
-    /// Single knife throw. A throw that comes at least 1s after the previous one is a tap, which
-    /// always crits.
+    /// Single thrown knife; the first throw after a pause of one second or more is a guaranteed
+    /// crit.
     /// </summary>
     public class ThrowKunai : BaseSkillState
     {
-        float duration;
-        bool fired;
-        bool tap;
+        private float duration;
+        private bool fired;
+        private bool tap; // first throw after a one-second pause - guaranteed crit
 
         public override void OnEnter()
         {
             base.OnEnter();
-            // Example: 1.5 attack speed gives 0.3s, and the release comes at 0.09s.
-            duration = 0.45f / attackSpeedStat;
-            StartAimMode(2f, false);
-            PlayAnimation("Gesture, Override", "ThrowKunai", "Throw.playbackRate", duration * 1.3f);
+            this.duration = 0.45f / this.attackSpeedStat;
+            this.StartAimMode(2f, false);
 
+            base.PlayAnimation("Gesture, Override", "ThrowKunai", "Throw.playbackRate", this.duration * 1.3f, 0f);
+
+            // Only the authority tracks the pause, since it alone fires the projectile and decides
+            // the crit.
             if (base.isAuthority)
             {
-                RasputinWeaponComponent weapon = GetComponent<RasputinWeaponComponent>();
+                RasputinWeaponComponent weapon = base.GetComponent<RasputinWeaponComponent>();
                 if (weapon)
                 {
-                    // The last throw time lives on the weapon component, so it carries across
-                    // states. Without that component, tap stays false.
-                    tap = Time.time - weapon.lastKunaiTime >= 1f;
+                    // Stamped at entry, so each throw, whether it crits or not, restarts the
+                    // one-second wait.
+                    this.tap = Time.time - weapon.lastKunaiTime >= 1f;
                     weapon.lastKunaiTime = Time.time;
                 }
             }
@@ -41,48 +43,42 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-
-            if (!fired && fixedAge >= duration * 0.3f)
-                Fire();
-
-            if (base.isAuthority && fixedAge >= duration)
-                outer.SetNextStateToMain();
+            // Fires at 30% of the duration, which itself shrinks with attack speed.
+            if (!this.fired && base.fixedAge >= this.duration * 0.30f) this.Fire();
+            if (base.isAuthority && base.fixedAge >= this.duration) this.outer.SetNextStateToMain();
         }
 
-        void Fire()
+        private void Fire()
         {
-            fired = true;
-            Util.PlayAttackSpeedSound("Play_bandit2_m2_alt_throw", gameObject, attackSpeedStat);
-            if (!isAuthority || !RasputinAssets.kunaiProjectilePrefab)
-                return;
+            this.fired = true;
+            Util.PlayAttackSpeedSound("Play_bandit2_m2_alt_throw", this.gameObject, this.attackSpeedStat);
 
-            Ray aim = GetAimRay();
-            // tap is set only on the authority, and only the authority gets this far.
-            if (tap)
-                Util.PlaySound("Play_bandit2_m1_reload_finish", gameObject);
-
-            ProjectileManager.instance.FireProjectile(new FireProjectileInfo
-            {
-                projectilePrefab = RasputinAssets.kunaiProjectilePrefab,
-                position = aim.origin,
-                rotation = Util.QuaternionSafeLookRotation(aim.direction),
-                owner = gameObject,
-                damage = damageStat * 1.6f,
-                force = 100f,
-                crit = tap || RollCrit(),
-            });
+            if (!base.isAuthority || !RasputinAssets.kunaiProjectilePrefab) return;
+            Ray aimRay = this.GetAimRay();
+            if (this.tap) Util.PlaySound("Play_bandit2_m1_reload_finish", this.gameObject);
+            FireProjectileInfo info = default(FireProjectileInfo);
+            info.projectilePrefab = RasputinAssets.kunaiProjectilePrefab;
+            info.position = aimRay.origin;
+            info.rotation = Util.QuaternionSafeLookRotation(aimRay.direction);
+            info.owner = this.gameObject;
+            info.damage = this.damageStat * 1.6f;
+            info.force = 100f;
+            // A pause throw skips the crit roll entirely.
+            info.crit = this.tap || this.RollCrit();
+            ProjectileManager.instance.FireProjectile(info);
         }
 
         public override void OnExit()
         {
-            if (!fired && !outer.destroying)
-                Fire();
+            // Guarantees an interrupted throw still fires once.
+            if (!this.fired && !this.outer.destroying) this.Fire();
             base.OnExit();
         }
 
         public override InterruptPriority GetMinimumInterruptPriority()
         {
-            return fired ? InterruptPriority.Any : InterruptPriority.Skill;
+            // Cannot be cancelled by ordinary skills until the knife is out.
+            return this.fired ? InterruptPriority.Any : InterruptPriority.Skill;
         }
     }
 }
