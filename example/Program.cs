@@ -34,6 +34,7 @@ public static class Host
     {
         GameObject bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
         SurvivorDef survivor = SurvivorCatalog.FindSurvivorDefFromBody(bodyPrefab);
+        if (!survivor) return bodyName + " is not a survivor\n";
         CharacterBody body = bodyPrefab.GetComponent<CharacterBody>();
         SkillLocator skills = bodyPrefab.GetComponent<SkillLocator>();
         var text = new System.Text.StringBuilder();
@@ -64,7 +65,7 @@ public static class Host
     public static void Main(string[] args)
     {
         string bodyName = args.FirstOrDefault() ?? "RasputinBody";
-        StartRun(bodyName);
+        StartRun(bodyName, args.Length > 1 ? Enum.Parse<DifficultyIndex>(args[1], true) : DifficultyIndex.Normal);
         System.Console.Write(CharacterSelect(bodyName));
         string line;
         while ((line = System.Console.ReadLine()) != null && line.Trim() != "quit")

@@ -52,7 +52,10 @@ namespace EvriNia.Survivors.Rasputin
                 return "no body";
             }
             int cleared = 0;
-            foreach (var buff in new BuffDef[] { RasputinBuffs.caseCommon, RasputinBuffs.caseRare, RasputinBuffs.caseLegendary })
+            // The variant buffs are case buffs too: their stats apply while any is held.
+            var caseBuffs = new List<BuffDef> { RasputinBuffs.caseCommon, RasputinBuffs.caseRare, RasputinBuffs.caseLegendary };
+            foreach (var variant in RasputinCaseVariants.All) caseBuffs.Add(variant.buff);
+            foreach (var buff in caseBuffs)
             {
                 // Loops until none are left, because a body may hold several stacks of the same
                 // buff.

@@ -91,6 +91,8 @@ namespace EntityStates
             if (!isAuthority || !ib) return;
             if (characterMotor) characterMotor.moveDirection = ib.moveVector;
             if (characterDirection) characterDirection.moveVector = ib.moveVector;
+            var a = GetModelAnimator();
+            if (a) { a.SetBool("isGrounded", !characterMotor || characterMotor.isGrounded); a.SetBool("isMoving", ib.moveVector.sqrMagnitude > 0.01f); }
             var sl = skillLocator;
             if (!sl) return;
             for (var s = SkillSlot.Primary; s <= SkillSlot.Special; s++)

@@ -41,7 +41,7 @@ namespace RoR2
             if (g || !disableAirControlUntilCollision)
             {
                 var flat = new Vector3(velocity.x, 0f, velocity.z);
-                var want = new Vector3(moveDirection.x, 0f, moveDirection.z) * (b ? b.moveSpeed : 7f);
+                var want = new Vector3(moveDirection.x, 0f, moveDirection.z) * (b ? b.moveSpeed * (b.isSprinting ? 1.45f : 1f) : 7f); // sprinting: the game's 1.45x
                 flat = Vector3.MoveTowards(flat, want, 80f * dt);
                 velocity = new Vector3(flat.x, velocity.y, flat.z);
             }

@@ -92,6 +92,7 @@ namespace RoR2
                 Add("RoR2/Base/" + name + ".asset", () => Skill(name.Split('/')[1]));
             Add("RoR2/DLC1/Molotov/Molotov.asset", () => Def<EquipmentDef>("Molotov", e => e.pickupIconSprite = blank));
             Add("RoR2/Base/StickyBomb/StickyBomb.asset", () => Def<ItemDef>("StickyBomb", i => i.pickupIconSprite = blank));
+            Add("RoR2/Base/Shaders/HGStandard.shader", () => new Shader { name = "Hopoo Games/Deferred/Standard" });
             Add("RoR2/Base/Common/VFX/Ghost/matGhostEffect.mat", () => new Material((Shader)null) { name = "matGhostEffect" });
 
             foreach (var key in new[] { "RoR2/Base/StunChanceOnHit/ImpactStunGrenade.prefab|Prefabs/Effects/ImpactEffects/ImpactStunGrenade", "RoR2/Base/Bandit2/Bandit2SmokeBomb.prefab",
@@ -131,7 +132,7 @@ namespace RoR2
             });
             Add("RoR2/Base/StickyBomb/StickyBomb.prefab|Prefabs/Projectiles/StickyBomb", () =>
             {
-                var g = Projectile("StickyBomb", Ghost("StickyBombGhost"), 30f, 10f, typeof(ProjectileStickOnImpact));
+                var g = Projectile("StickyBomb", Ghost("StickyBombGhost"), 30f, 10f);
                 var e = Explosion(g, 10f, 10f);
                 e.timerAfterImpact = true; e.lifetimeAfterImpact = 1.5f;
                 return g;

@@ -15,7 +15,6 @@ namespace RoR2.Projectile
         public Quaternion rotation;
         public float damage, force;
         public bool crit;
-        public DamageTypeCombo? damageTypeOverride;
     }
 
     public class ProjectileManager
@@ -35,7 +34,6 @@ namespace RoR2.Projectile
             var pd = g.GetComponent<ProjectileDamage>();
             if (!pd) return;
             pd.damage = i.damage; pd.crit = i.crit; pd.force = i.force;
-            if (i.damageTypeOverride.HasValue) pd.damageType = i.damageTypeOverride.Value;
         }
     }
 
@@ -71,7 +69,6 @@ namespace RoR2.Projectile
         public DamageTypeCombo damageType;
     }
     public class ProjectileGhostController : MonoBehaviour { }
-    public class ProjectileStickOnImpact : MonoBehaviour { }
     public class ProjectileTargetComponent : MonoBehaviour { public Transform target; }
     public class ProjectileSteerTowardTarget : MonoBehaviour
     {
@@ -167,7 +164,7 @@ namespace RoR2.Projectile
                     ProjectileManager.instance.FireProjectile(new FireProjectileInfo
                     {
                         projectilePrefab = childrenProjectilePrefab, position = p, rotation = Quaternion.identity, owner = d.attacker,
-                        damage = pd ? pd.damage * childrenDamageCoefficient : 0f, crit = d.crit, damageTypeOverride = childrenInheritDamageType ? d.damageType : (DamageTypeCombo?)null
+                        damage = pd ? pd.damage * childrenDamageCoefficient : 0f, crit = d.crit
                     });
             Destroy(gameObject);
         }

@@ -10,11 +10,16 @@ namespace RoR2
 {
     public enum ItemIndex { None = -1 }
     public class ItemDef : ScriptableObject { public ItemIndex itemIndex = ItemIndex.None; public Sprite pickupIconSprite; }
-    public static class ItemCatalog { public static ItemIndex FindItemIndex(string name) => ItemIndex.None; }
+    // The game's items the dev console can give by name; each 57 Leaf Clover (Clover) is a point of its master's luck.
+    public static class ItemCatalog { public static ItemIndex FindItemIndex(string name) => (ItemIndex)Array.IndexOf(new[] { "Clover", "StickyBomb" }, name); }
     public class Inventory : MonoBehaviour
     {
         readonly Dictionary<ItemIndex, int> items = new Dictionary<ItemIndex, int>();
-        public void GiveItem(ItemIndex i, int count = 1) => items[i] = (items.TryGetValue(i, out var n) ? n : 0) + count;
+        public void GiveItem(ItemIndex i, int count = 1)
+        {
+            items[i] = (items.TryGetValue(i, out var n) ? n : 0) + count;
+            if (i == 0) GetComponent<CharacterMaster>().luck += count;
+        }
     }
 
     public class Loadout
@@ -200,7 +205,7 @@ namespace RoR2
             foreach (var p in PlayerCharacterMasterController.instances.ToArray())
                 p.master.Respawn(Vector3.zero, Quaternion.identity);
         }
-        public void AdvanceStage() { stageClearCount++; BeginStage(); }
+        public void AdvanceStage() { stageClearCount++; Debug.Log("Stage " + (stageClearCount + 1)); BeginStage(); }
         public void BeginGameOver(GameEndingDef gameEndingDef) => On.RoR2.Run.Run_BeginGameOver(this, gameEndingDef, (s, e) => s.GameOver(e));
         void GameOver(GameEndingDef e)
         {

@@ -5,8 +5,6 @@ namespace UnityEngine.Networking
 {
     public static class NetworkServer { public static bool active = true; }
     public class NetworkClient { public static bool active = true; }
-    public class NetworkIdentity : MonoBehaviour { }
-    public class NetworkBehaviour : MonoBehaviour { }
 
     public class NetworkWriter
     {
