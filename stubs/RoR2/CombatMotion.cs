@@ -30,7 +30,7 @@ namespace RoR2
     {
         [NonSerialized] public Vector3 velocity, moveDirection;
         [NonSerialized] public bool disableAirControlUntilCollision;
-        public float capsuleHeight = 1.8f;
+        public float capsuleHeight = 1.8f, mass = 100f;
         public KinematicCharacterMotor Motor { get { var m = GetComponent<KinematicCharacterMotor>(); return m ? m : gameObject.AddComponent<KinematicCharacterMotor>(); } }
         public bool isGrounded { get { var m = GetComponent<KinematicCharacterMotor>(); return (!m || m.ungroundTimer <= 0f) && transform.position.y <= 0.01f && velocity.y <= 0f; } }
         void FixedUpdate()

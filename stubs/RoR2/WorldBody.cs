@@ -210,6 +210,8 @@ namespace RoR2
             health -= left;
             if ((info.damageType.damageType & DamageType.NonLethal) != 0 && health < 1f) health = Mathf.Min(1f, before);
             if (health < 0f) health = 0f;
+            var motor = GetComponent<CharacterMotor>();
+            if (motor) motor.velocity += info.force / motor.mass;
             var report = new DamageReport(info, this, before - combinedHealth);
             GlobalEventManager.ServerDamageDealt(report);
             if (!alive) Die();

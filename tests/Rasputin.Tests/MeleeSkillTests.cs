@@ -35,9 +35,10 @@ namespace Rasputin.Tests
         {
             var e = Spawn(1, 2)[0].healthComponent;
             RasputinKit.Embed(e.body, 3);
-            float d = Player.damage;
+            float d = Player.damage, ahead = e.body.footPosition.z;
             Type("rasputin UseSkill primary", "tick 0.7", "rasputin UseSkill primary", "tick 0.7");
             Assert.Equal(1000f - 2 * 2.2f * d, e.health, 2);
+            Assert.True(e.body.footPosition.z > ahead + 0.01f, "pushed away");
             Assert.Equal(3, e.body.GetBuffCount(RasputinBuffs.embedded));
             Assert.Contains("Override=SlashHook", Type("rasputin UseSkill primary", "tick 0.3", "rasputin Anim"));
             Type("tick 0.7");
