@@ -12,14 +12,13 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID, Name; public Version Version;
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = new Version(Version); }
+        public string GUID, Name;
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
     }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        public string DependencyGUID;
-        public BepInDependency(string DependencyGUID) => this.DependencyGUID = DependencyGUID;
+        public BepInDependency(string DependencyGUID) { }
     }
     public class PluginInfo { public BepInPlugin Metadata; public string Location; }
     public static class Paths
@@ -62,8 +61,6 @@ namespace BepInEx.Logging
         void W(string level, object data) => Console.Out.WriteLine($"[{level,-7}: {SourceName}] {data}");
         public void LogError(object data) => W("Error", data);
         public void LogWarning(object data) => W("Warning", data);
-        public void LogMessage(object data) => W("Message", data);
-        public void LogInfo(object data) => W("Info", data);
         public void LogDebug(object data) => W("Debug", data);
     }
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 namespace EntityStates
 {
-    public enum InterruptPriority { Any, Skill, PrioritySkill, Pain, Stun, Frozen, Vehicle, Death }
+    public enum InterruptPriority { Any, Skill, PrioritySkill, Pain, Frozen, Death }
     [Serializable]
     public struct SerializableEntityStateType
     {
@@ -75,10 +75,7 @@ namespace EntityStates
         }
     }
 
-    public class BaseSkillState : BaseState
-    {
-        public GenericSkill activatorSkillSlot { get; set; }
-    }
+    public class BaseSkillState : BaseState { }
 
     public class BaseCharacterMain : BaseState { }
 

@@ -1,5 +1,4 @@
 // Stand-in for the mod library R2API: prefab clones, modded damage types, the stat hook, language tokens.
-using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using RoR2;

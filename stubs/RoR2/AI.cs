@@ -6,10 +6,10 @@ namespace RoR2.CharacterAI
 {
     public class AISkillDriver : MonoBehaviour
     {
-        public enum MovementType { Stop, ChaseMoveTarget, StrafeMovetarget, FleeMoveTarget }
-        public enum TargetType { CurrentEnemy, NearestFriendlyInSkillRange, CurrentLeader, Custom }
-        public enum AimType { None, AtMoveTarget, AtCurrentEnemy, AtCurrentLeader, MoveDirection }
-        public enum ButtonPressType { Hold, Abstain, TapContinuous }
+        public enum MovementType { ChaseMoveTarget, StrafeMovetarget, FleeMoveTarget }
+        public enum TargetType { CurrentEnemy }
+        public enum AimType { None, AtMoveTarget }
+        public enum ButtonPressType { Hold, Abstain }
         public string customName;
         public SkillSlot skillSlot = SkillSlot.None;
         public SkillDef requiredSkill;

@@ -7,7 +7,7 @@ using RoR2.Audio;
 using UnityEngine;
 namespace RoR2
 {
-    public enum AttackerFiltering { Default, AlwaysHit, NeverHitSelf, AlwaysHitSelf }
+    public enum AttackerFiltering { Default, NeverHitSelf }
 
     internal static class Hits
     {

@@ -1,5 +1,4 @@
 // Stand-in for the game (RoR2): content defs, effects, sounds, layers. Not the game.
-using System;
 using RoR2.Audio;
 using UnityEngine;
 namespace RoR2.Audio
@@ -56,7 +55,7 @@ namespace RoR2
     }
     public class VFXAttributes : MonoBehaviour
     {
-        public enum VFXPriority { Low, Medium, Always }
+        public enum VFXPriority { Always }
         public VFXPriority vfxPriority;
     }
     public class ShakeEmitter : MonoBehaviour { }

@@ -40,7 +40,6 @@ namespace RoR2.ContentManagement
     public class FinalizeAsyncArgs : ContentLoadArgs { }
     public interface IContentPackProvider
     {
-        string identifier { get; }
         IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args);
         IEnumerator GenerateContentPackAsync(GetContentPackAsyncArgs args);
         IEnumerator FinalizeAsync(FinalizeAsyncArgs args);

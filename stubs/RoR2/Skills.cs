@@ -22,12 +22,7 @@ namespace RoR2.Skills
         public virtual bool IsReady(GenericSkill skillSlot) => skillSlot.stock >= requiredStock;
         public virtual bool CanExecute(GenericSkill skillSlot) => IsReady(skillSlot) && skillSlot.stateMachine && !skillSlot.stateMachine.HasPendingState()
             && skillSlot.stateMachine.CanInterruptState(interruptPriority);
-        public virtual EntityState InstantiateNextState(GenericSkill skillSlot)
-        {
-            var s = activationState.Instantiate();
-            if (s is BaseSkillState b) b.activatorSkillSlot = skillSlot;
-            return s;
-        }
+        public virtual EntityState InstantiateNextState(GenericSkill skillSlot) => activationState.Instantiate();
         public virtual void OnExecute(GenericSkill skillSlot)
         {
             skillSlot.stateMachine.SetInterruptState(InstantiateNextState(skillSlot), interruptPriority);
@@ -89,7 +84,6 @@ namespace RoR2
         int bonusStock;
         float rechargeStopwatch;
         public SkillFamily skillFamily => _skillFamily;
-        public SkillDef baseSkill => _base;
         public SkillDef skillDef => _def;
         public CharacterBody characterBody => GetComponent<CharacterBody>();
         public int maxStock => _def ? _def.baseMaxStock + bonusStock : 1;

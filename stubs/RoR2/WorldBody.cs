@@ -7,7 +7,7 @@ using R2API;
 using UnityEngine;
 namespace RoR2
 {
-    public enum TeamIndex : sbyte { None = -1, Neutral, Player, Monster, Lunar, Void, Count }
+    public enum TeamIndex : sbyte { None = -1, Neutral, Player, Monster }
     public struct TeamMask
     {
         public byte a;
@@ -16,7 +16,7 @@ namespace RoR2
         public static readonly TeamMask all = new TeamMask { a = 31 };
         public static TeamMask GetEnemyTeams(TeamIndex t) { var m = all; m.RemoveTeam(t); return m; }
     }
-    public class TeamComponent : MonoBehaviour { public TeamIndex teamIndex = TeamIndex.None; public CharacterBody body => GetComponent<CharacterBody>(); }
+    public class TeamComponent : MonoBehaviour { public TeamIndex teamIndex = TeamIndex.None; }
     public enum BuffIndex { None = -1 }
 
     public class HurtBox : MonoBehaviour
@@ -46,7 +46,7 @@ namespace RoR2
 
     public class CharacterBody : MonoBehaviour
     {
-        [Flags] public enum BodyFlags : uint { None = 0, IgnoreFallDamage = 1 }
+        [Flags] public enum BodyFlags : uint { IgnoreFallDamage = 1 }
         static readonly List<CharacterBody> instances = new List<CharacterBody>();
         public static readonly ReadOnlyCollection<CharacterBody> readOnlyInstancesList = instances.AsReadOnly();
         public static event Action<CharacterBody> onBodyStartGlobal;
@@ -74,7 +74,6 @@ namespace RoR2
         public CharacterMotor characterMotor => GetComponent<CharacterMotor>();
         public CharacterDirection characterDirection => GetComponent<CharacterDirection>();
         public TeamComponent teamComponent => GetComponent<TeamComponent>();
-        public Inventory inventory => master ? master.inventory : null;
         public bool isPlayerControlled => master && master.playerCharacterMasterController;
         public bool hasEffectiveAuthority => true;
         public Vector3 footPosition => transform.position;
@@ -239,11 +238,11 @@ namespace RoR2
 
     [Flags] public enum DamageType : uint
     {
-        Generic = 0, NonLethal = 1, BypassArmor = 2, Stun1s = 32, BleedOnHit = 64, IgniteOnHit = 128, BypassOneShotProtection = 1024, BypassBlock = 4096,
+        Generic = 0, NonLethal = 1, BypassArmor = 2, Stun1s = 32, BleedOnHit = 64, IgniteOnHit = 128, BypassBlock = 4096,
         DoT = 32768, OutOfBounds = 65536
     }
     public enum DamageTypeExtended : uint { Generic = 0 }
-    [Flags] public enum DamageSource : uint { NoneSpecified = 0, Primary = 1, Secondary = 2, Utility = 4, Special = 8, Equipment = 16, DOT = 32, Hazard = 64 }
+    [Flags] public enum DamageSource : uint { Primary = 1, Secondary = 2, Utility = 4, Special = 8 }
     public struct DamageTypeCombo
     {
         public DamageType damageType;
@@ -259,10 +258,9 @@ namespace RoR2
         public static implicit operator ulong(DamageTypeCombo c) => (ulong)c.damageType | (ulong)c.damageTypeExtended << 32;
         public static DamageTypeCombo operator |(DamageTypeCombo a, DamageTypeCombo b) => new DamageTypeCombo { damageType = a.damageType | b.damageType, damageTypeExtended = a.damageTypeExtended | b.damageTypeExtended, damageSource = a.damageSource | b.damageSource };
         public static DamageTypeCombo operator &(DamageTypeCombo a, DamageTypeCombo b) => new DamageTypeCombo { damageType = a.damageType & b.damageType, damageTypeExtended = a.damageTypeExtended & b.damageTypeExtended, damageSource = a.damageSource & b.damageSource };
-        public override string ToString() => damageType + "/" + damageSource;
     }
-    public enum DamageColorIndex : byte { Default, Bleed, Heal, Item, Poison, WeakPoint, CritHeal, Fragile, DeathMark, CritDamage, Void, Count }
-    public struct ProcChainMask { public uint mask; }
+    public enum DamageColorIndex : byte { Default, Heal, Void }
+    public struct ProcChainMask { }
 
     public class DamageInfo
     {
@@ -272,7 +270,6 @@ namespace RoR2
         public Vector3 position, force;
         public DamageColorIndex damageColorIndex;
         public DamageTypeCombo damageType;
-        public ProcChainMask procChainMask;
     }
     public class DamageReport
     {

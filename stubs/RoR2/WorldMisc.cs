@@ -33,17 +33,12 @@ namespace RoR2
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public class ConCommandAttribute : Attribute { public string commandName, helpText; public ConVarFlags flags; }
-    [Flags] public enum ConVarFlags { None = 0, ExecuteOnServer = 1, SenderMustBeServer = 2, Cheat = 4, Archive = 8, Engine = 16 }
-    public class ConCommandException : Exception { public ConCommandException(string message) : base(message) { } }
+    [Flags] public enum ConVarFlags { None = 0 }
     public struct ConCommandArgs
     {
         public List<string> userArgs;
-        public NetworkUser sender;
-        public string commandName;
         public int Count => userArgs.Count;
         public string this[int i] => userArgs[i];
-        public void CheckArgumentCount(int count) { if (Count < count) throw new ConCommandException($"{count} argument(s) required, {Count} argument(s) provided."); }
-        public string GetArgString(int i) { CheckArgumentCount(i + 1); return userArgs[i]; }
     }
     public class Console
     {
@@ -64,8 +59,8 @@ namespace RoR2
             var words = Regex.Matches(cmd ?? "", "\"([^\"]*)\"|\\S+").Cast<Match>().Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToList();
             if (words.Count == 0) return;
             if (!commands.TryGetValue(words[0], out var f)) { Debug.Log($"\"{words[0]}\" is not a recognized ConCommand or ConVar."); return; }
-            try { f.Invoke(null, new object[] { new ConCommandArgs { sender = sender, commandName = words[0], userArgs = words.Skip(1).ToList() } }); }
-            catch (TargetInvocationException e) { var x = e.InnerException; Debug.Log(x is ConCommandException ? $"Command \"{words[0]}\" failed: {x.Message}" : x.ToString()); }
+            try { f.Invoke(null, new object[] { new ConCommandArgs { userArgs = words.Skip(1).ToList() } }); }
+            catch (TargetInvocationException e) { Debug.Log(e.InnerException.ToString()); }
         }
     }
 
@@ -87,7 +82,6 @@ namespace RoR2
         public static uint PlaySound(string soundString, GameObject gameObject) { if (!string.IsNullOrEmpty(soundString)) EffectManager.Sound(soundString); return 0; }
         public static uint PlayAttackSpeedSound(string soundString, GameObject gameObject, float attackSpeed) => PlaySound(soundString, gameObject);
         public static Quaternion QuaternionSafeLookRotation(Vector3 forward) => forward == Vector3.zero ? Quaternion.identity : Quaternion.LookRotation(forward);
-        public static Quaternion QuaternionSafeLookRotation(Vector3 forward, Vector3 upwards) => forward == Vector3.zero ? Quaternion.identity : Quaternion.LookRotation(forward, upwards);
         public static string EscapeRichTextForTextMeshPro(string s) => "<noparse>" + s + "</noparse>";
         public static bool CheckRoll(float percentChance, CharacterMaster effectOriginMaster) => CheckRoll(percentChance, effectOriginMaster ? effectOriginMaster.luck : 0f, effectOriginMaster);
         public static bool CheckRoll(float percentChance, float luck = 0f, CharacterMaster effectOriginMaster = null)
@@ -132,14 +126,11 @@ namespace RoR2
     public class ModelSkinController : MonoBehaviour
     {
         public SkinDef[] skins = new SkinDef[0];
-        public CharacterModel characterModel;
-        public int currentSkinIndex = -1;
         public event Action<int> onSkinApplied;
         public void ApplySkin(int skinIndex)
         {
             if (skins == null || skinIndex < 0 || skinIndex >= skins.Length || !skins[skinIndex]) return;
             skins[skinIndex].Apply(gameObject);
-            currentSkinIndex = skinIndex;
             onSkinApplied?.Invoke(skinIndex);
         }
     }
@@ -163,7 +154,6 @@ namespace RoR2
             {
                 var r = Find(m.renderer);
                 if (r is SkinnedMeshRenderer s) s.sharedMesh = m.mesh;
-                else if (r && r.GetComponent<MeshFilter>()) r.GetComponent<MeshFilter>().sharedMesh = m.mesh;
             }
             var cm = model.GetComponent<CharacterModel>();
             if (cm && infos.Length > 0) cm.baseRendererInfos = infos;
@@ -172,19 +162,17 @@ namespace RoR2
 
     public class TemporaryOverlayInstance
     {
-        public GameObject owner;
         public float duration = 1f, stopwatch;
         public bool animateShaderAlpha, destroyComponentOnEnd;
         public AnimationCurve alphaCurve;
         public Material originalMaterial;
         public CharacterModel assignedCharacterModel;
-        public TemporaryOverlayInstance(GameObject owner) => this.owner = owner;
         public void AddToCharacterModel(CharacterModel m) { if (!m || assignedCharacterModel) return; assignedCharacterModel = m; m.temporaryOverlays.Add(this); }
         public void RemoveFromCharacterModel() { if (assignedCharacterModel) assignedCharacterModel.temporaryOverlays.Remove(this); assignedCharacterModel = null; }
     }
     public static class TemporaryOverlayManager
     {
-        public static TemporaryOverlayInstance AddOverlay(GameObject owner, bool manualUpdate = false) => new TemporaryOverlayInstance(owner);
+        public static TemporaryOverlayInstance AddOverlay(GameObject owner, bool manualUpdate = false) => new TemporaryOverlayInstance();
     }
 
     public class CameraTargetParams : MonoBehaviour
@@ -205,8 +193,8 @@ namespace RoR2
 }
 namespace RoR2.Navigation
 {
-    [Flags] public enum HullMask { None = 0, Human = 1 }
-    [Flags] public enum NodeFlags : byte { None = 0 }
+    [Flags] public enum HullMask { Human = 1 }
+    [Flags] public enum NodeFlags : byte { }
     // Every node is open to every hull.
     public class NodeGraph : ScriptableObject
     {

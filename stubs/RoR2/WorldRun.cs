@@ -9,7 +9,7 @@ using UnityEngine;
 namespace RoR2
 {
     public enum ItemIndex { None = -1 }
-    public class ItemDef : ScriptableObject { public ItemIndex itemIndex = ItemIndex.None; public Sprite pickupIconSprite; }
+    public class ItemDef : ScriptableObject { public Sprite pickupIconSprite; }
     // The game's items the dev console can give by name; each 57 Leaf Clover (Clover) is a point of its master's luck.
     public static class ItemCatalog { public static ItemIndex FindItemIndex(string name) => (ItemIndex)Array.IndexOf(new[] { "Clover", "StickyBomb" }, name); }
     public class Inventory : MonoBehaviour
@@ -116,7 +116,6 @@ namespace RoR2
     {
         public readonly List<string> achievementsList = new List<string>();
         readonly List<UnlockableDef> unlocks = new List<UnlockableDef>();
-        public bool HasUnlockable(UnlockableDef u) => u && unlocks.Contains(u);
         public bool HasUnlockable(string name) => unlocks.Any(u => u.cachedName == name);
         public void GrantUnlockable(UnlockableDef u) { if (u && !unlocks.Contains(u)) unlocks.Add(u); }
         public bool HasAchievement(string id) => achievementsList.Contains(id);
@@ -255,10 +254,8 @@ namespace RoR2
     public class AchievementDef { public string identifier, unlockableRewardIdentifier; }
     public abstract class BaseAchievement
     {
-        public LocalUser localUser;
         public UserAchievementManager owner;
         public AchievementDef achievementDef;
-        public UserProfile userProfile => localUser?.userProfile;
         bool meets;
         public virtual void OnInstall() { }
         public virtual void OnUninstall() => SetMeets(false);
@@ -289,7 +286,7 @@ namespace RoR2
                     var r = t.GetCustomAttribute<RegisterAchievementAttribute>();
                     if (r == null || t.IsAbstract || !typeof(BaseAchievement).IsAssignableFrom(t) || user.userProfile.HasAchievement(r.identifier)) continue;
                     var ach = (BaseAchievement)Activator.CreateInstance(t);
-                    ach.localUser = user; ach.owner = this;
+                    ach.owner = this;
                     ach.achievementDef = new AchievementDef { identifier = r.identifier, unlockableRewardIdentifier = r.unlockableRewardIdentifier };
                     achievements.Add(ach);
                     ach.OnInstall();

@@ -17,7 +17,6 @@ namespace UnityEngine
         public static bool operator ==(Object a, Object b) => Alive(a) || Alive(b) ? ReferenceEquals(a, b) : true;
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Copier.Copy(original, null, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Copier.Copy(original, parent, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
@@ -29,7 +28,6 @@ namespace UnityEngine
         }
         // A copy that is a prefab: no lifecycle calls (PrefabAPI.InstantiateClone).
         internal static GameObject InstantiatePrefab(GameObject g) { var c = (GameObject)Copier.Copy(g, null, false, true, true); c.name = g.name; return c; }
-        internal static void MakePrefab(GameObject g) => g.SetPrefab(true);
 
         // Inside EngineLoop.Advance a live object goes at the end of the step; otherwise (and for prefabs) at once.
         public static void Destroy(Object o)
@@ -78,7 +76,6 @@ namespace UnityEngine
             foreach (var t in components.Distinct()) AddComponent(t);
         }
 
-        public GameObject gameObject => this;
         public bool activeInHierarchy => activeSelf && !destroyed && (transform._parent == null || transform._parent.gameObject.activeInHierarchy);
 
         internal void SetPrefab(bool p)
@@ -200,7 +197,6 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled = true;
         internal virtual Vector3 Size => Vector3.zero;
         internal virtual Vector3 Center => Vector3.zero;
         public Bounds bounds => new Bounds(transform.TransformPoint(Center), Vector3.Scale(transform.lossyScale, Size));
@@ -220,7 +216,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object m) => Console.Out.WriteLine(m);
-        public static void LogWarning(object m) => Console.Out.WriteLine(m);
         public static void LogError(object m) => Console.Out.WriteLine(m);
     }
 

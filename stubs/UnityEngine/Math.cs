@@ -1,6 +1,5 @@
 // Stand-in for the game engine (UnityEngine): vectors, quaternions, colours, curves, random and casts as the engine defines them. Not the engine.
 using System;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -11,20 +10,14 @@ namespace UnityEngine
         public static Vector2 zero => default;
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
-        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
     public struct Vector3
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) : this(x, y, 0) { }
         public static Vector3 zero => default;
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 up => new Vector3(0, 1, 0);
@@ -72,8 +65,6 @@ namespace UnityEngine
             var t = 2f * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
         static Quaternion Normalize(Quaternion q) { var m = (float)Math.Sqrt(Dot(q, q)); return m < 1e-6f ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m); }
         public static Quaternion AngleAxis(float angle, Vector3 axis)
@@ -84,7 +75,6 @@ namespace UnityEngine
         }
         // The engine's order: about z, then x, then y.
         public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-        public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
         public Vector3 eulerAngles
         {
             get
@@ -172,7 +162,6 @@ namespace UnityEngine
         public static Color white => new Color(1, 1, 1);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f);
         public static Color Lerp(Color x, Color y, float t) { t = Mathf.Clamp01(t); return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t); }
-        public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
     public struct Ray
@@ -184,8 +173,7 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public float x, y, width, height;
-        public Rect(float x, float y, float w, float h) { this.x = x; this.y = y; width = w; height = h; }
+        public Rect(float x, float y, float w, float h) { }
     }
 
     public struct Bounds
@@ -200,55 +188,18 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Keyframe
-    {
-        public float time, value, inTangent, outTangent;
-        public Keyframe(float t, float v, float i = 0, float o = 0) { time = t; value = v; inTangent = i; outTangent = o; }
-    }
-
-    [Serializable]
     public class AnimationCurve
     {
-        public Keyframe[] keys;
-        public AnimationCurve(params Keyframe[] keys) => this.keys = keys;
-        public static AnimationCurve Linear(float t0, float v0, float t1, float v1)
-        {
-            float s = t1 == t0 ? 0 : (v1 - v0) / (t1 - t0);
-            return new AnimationCurve(new Keyframe(t0, v0, 0, s), new Keyframe(t1, v1, s, 0));
-        }
-        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
-        // Cubic Hermite between keys, clamped outside them.
-        public float Evaluate(float t)
-        {
-            if (keys.Length == 0) return 0;
-            if (t <= keys[0].time) return keys[0].value;
-            if (t >= keys[keys.Length - 1].time) return keys[keys.Length - 1].value;
-            int i = 0; while (keys[i + 1].time < t) i++;
-            Keyframe a = keys[i], b = keys[i + 1];
-            float dt = b.time - a.time, u = (t - a.time) / dt, u2 = u * u, u3 = u2 * u;
-            return (2 * u3 - 3 * u2 + 1) * a.value + (u3 - 2 * u2 + u) * dt * a.outTangent + (-2 * u3 + 3 * u2) * b.value + (u3 - u2) * dt * b.inTangent;
-        }
+        public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve();
+        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => new AnimationCurve();
     }
 
-    [Serializable] public struct GradientColorKey { public Color color; public float time; public GradientColorKey(Color c, float t) { color = c; time = t; } }
-    [Serializable] public struct GradientAlphaKey { public float alpha, time; public GradientAlphaKey(float a, float t) { alpha = a; time = t; } }
+    [Serializable] public struct GradientColorKey { public GradientColorKey(Color c, float t) { } }
+    [Serializable] public struct GradientAlphaKey { public GradientAlphaKey(float a, float t) { } }
     [Serializable]
     public class Gradient
     {
-        public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0), new GradientColorKey(Color.white, 1) };
-        public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) };
-        public void SetKeys(GradientColorKey[] c, GradientAlphaKey[] a) { colorKeys = c; alphaKeys = a; }
-        static T At<T>(float t, float[] ts, Func<int, T> v, Func<T, T, float, T> lerp)
-        {
-            int i = 0; while (i < ts.Length && ts[i] < t) i++;
-            return i == 0 ? v(0) : i == ts.Length ? v(i - 1) : lerp(v(i - 1), v(i), (t - ts[i - 1]) / (ts[i] - ts[i - 1]));
-        }
-        public Color Evaluate(float t)
-        {
-            var c = At(t, colorKeys.Select(k => k.time).ToArray(), i => colorKeys[i].color, Color.Lerp);
-            c.a = At(t, alphaKeys.Select(k => k.time).ToArray(), i => alphaKeys[i].alpha, Mathf.Lerp);
-            return c;
-        }
+        public void SetKeys(GradientColorKey[] c, GradientAlphaKey[] a) { }
     }
 
     public static class Random
@@ -270,9 +221,9 @@ namespace UnityEngine
         public static implicit operator LayerMask(int i) => new LayerMask { value = i };
     }
 
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { Ignore }
 
-    public struct RaycastHit { public Vector3 point, normal; public float distance; }
+    public struct RaycastHit { public Vector3 point; }
 
     // The world is an open flat floor at y = 0: casts hit only where they cross it from above.
     public static class Physics
@@ -285,7 +236,7 @@ namespace UnityEngine
             if (d.y >= -1e-6f || o.y < 0 || o.y / -d.y > max) return false;
             var t = o.y / -d.y;
             var p = o + d * t;
-            hit = new RaycastHit { point = new Vector3(p.x, 0, p.z), normal = Vector3.up, distance = t };
+            hit = new RaycastHit { point = new Vector3(p.x, 0, p.z) };
             return true;
         }
         public static bool Raycast(Vector3 o, Vector3 d, float max, int mask, QueryTriggerInteraction q = 0) => Cast(o, d, max, out _);

@@ -13,7 +13,7 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal string layer, state;
-        public float normalizedTime, length;
+        public float normalizedTime;
         public int shortNameHash => (int)ImageConversion.Crc(Encoding.UTF8.GetBytes(state));
         public bool IsName(string name) => name == state || name == layer + "." + state;
     }
@@ -36,8 +36,6 @@ namespace UnityEngine
         public float GetLayerWeight(int layerIndex) => 1f;
 
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => Enter(stateName, layer);
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = 0f) => Enter(stateName, layer);
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) => Enter(stateName, layer);
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Enter(stateName, layer);
         void Enter(string stateName, int layer)
         {
@@ -46,13 +44,12 @@ namespace UnityEngine
             States[Math.Max(layer, 0)] = stateName;
         }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
-            new AnimatorStateInfo { layer = layerNames[layerIndex], state = States[layerIndex], length = 1f };
+            new AnimatorStateInfo { layer = layerNames[layerIndex], state = States[layerIndex] };
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
 
         public void SetFloat(string name, float value) => Values[name] = value;
         public float GetFloat(string name) => Values.TryGetValue(name, out var v) ? v : 0f;
         public void SetBool(string name, bool value) => Values[name] = value ? 1f : 0f;
         public bool GetBool(string name) => GetFloat(name) != 0f;
-        public void SetTrigger(string name) => Values[name] = 1f;
     }
 }

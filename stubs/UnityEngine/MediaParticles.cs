@@ -1,8 +1,8 @@
 // Stand-in for the game engine (UnityEngine): particle systems as plain settings that emit nothing. Not the engine.
 namespace UnityEngine
 {
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemSimulationSpace { Local, World }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear }
+    public enum ParticleSystemSimulationSpace { World }
     public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2 }
     public enum ParticleSystemRenderMode { Billboard }
 
@@ -27,14 +27,11 @@ namespace UnityEngine
         }
         public class EmissionModule
         {
-            public bool enabled = true;
             public MinMaxCurve rateOverTime = 10f, rateOverDistance;
-            public Burst[] bursts = new Burst[0];
-            public void SetBursts(Burst[] value) => bursts = (Burst[])value.Clone();
+            public void SetBursts(Burst[] value) { }
         }
         public class ShapeModule
         {
-            public bool enabled = true;
             public ParticleSystemShapeType shapeType;
             public float radius = 1f;
             public Vector3 rotation, scale = Vector3.one;
@@ -44,24 +41,18 @@ namespace UnityEngine
 
         public struct MinMaxCurve
         {
-            public float constantMin, constantMax, curveMultiplier;
-            public AnimationCurve curve;
-            public MinMaxCurve(float constantMin, float constantMax) : this() { this.constantMin = constantMin; this.constantMax = constantMax; }
-            public MinMaxCurve(float multiplier, AnimationCurve curve) : this() { curveMultiplier = multiplier; this.curve = curve; }
+            public MinMaxCurve(float constantMin, float constantMax) { }
+            public MinMaxCurve(float multiplier, AnimationCurve curve) { }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant, constant);
         }
         public struct MinMaxGradient
         {
-            public Color color;
-            public Gradient gradient;
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient { color = color };
-            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient { gradient = gradient };
+            public static implicit operator MinMaxGradient(Color color) => default;
+            public static implicit operator MinMaxGradient(Gradient gradient) => default;
         }
         public struct Burst
         {
-            public float time;
-            public short count;
-            public Burst(float _time, short _count) { time = _time; count = _count; }
+            public Burst(float _time, short _count) { }
         }
     }
 

@@ -7,9 +7,8 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None }
     public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureWrapMode { Clamp }
     public enum RenderTextureFormat { ARGB32 }
     public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
     public enum RenderingPath { DeferredShading = 3 }
@@ -20,23 +19,15 @@ namespace UnityEngine
     {
         public Shader shader;
         Dictionary<string, object> props = new Dictionary<string, object>();
-        HashSet<string> keywords = new HashSet<string>();
         public Material(Shader shader) => this.shader = shader;
         public Material(Material source)
         {
             name = source.name; shader = source.shader;
-            props = new Dictionary<string, object>(source.props); keywords = new HashSet<string>(source.keywords);
+            props = new Dictionary<string, object>(source.props);
         }
         public bool HasProperty(string name) => props.ContainsKey(name);
         public void SetColor(string name, Color value) => props[name] = value;
-        public Color GetColor(string name) => props.TryGetValue(name, out var v) && v is Color c ? c : default;
-        public void SetFloat(string name, float value) => props[name] = value;
-        public float GetFloat(string name) => props.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void SetTexture(string name, Texture value) => props[name] = value;
-        public Texture GetTexture(string name) => props.TryGetValue(name, out var v) ? v as Texture : null;
-        public void EnableKeyword(string k) => keywords.Add(k);
-        public void DisableKeyword(string k) => keywords.Remove(k);
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
     }
 
     public class Texture : Object
@@ -54,8 +45,6 @@ namespace UnityEngine
             this.width = width; this.height = height; format = textureFormat; pixels = new Color[width * height];
         }
         public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
-        public void SetPixels(Color[] colors) => colors.CopyTo(pixels, 0);
         public void Apply() { }
         public void ReadPixels(Rect source, int destX, int destY) { }
     }
@@ -113,8 +102,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture;
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new Sprite { texture = texture };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new Sprite();
     }
 
     public class Mesh : Object { }
@@ -122,9 +110,9 @@ namespace UnityEngine
     public class Renderer : Component { public Material sharedMaterial; public Bounds bounds; }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh; }
-    public class MeshFilter : Component { public Mesh sharedMesh; }
+    public class MeshFilter : Component { }
     public class TrailRenderer : Renderer { public Color startColor = Color.white, endColor = Color.white; }
-    public class SpriteRenderer : Renderer { public Color color = Color.white; public Sprite sprite; }
+    public class SpriteRenderer : Renderer { public Color color = Color.white; }
 
     public class Light : Behaviour { public Color color = Color.white; }
 

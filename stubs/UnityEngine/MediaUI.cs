@@ -5,7 +5,7 @@ namespace UnityEngine
     public enum FontStyle { Normal, Bold }
     public enum TextAnchor { MiddleCenter = 4 }
     public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
+    public enum VerticalWrapMode { Overflow }
 
     public class Font : Object { }
     public class Canvas : Behaviour { public RenderMode renderMode; public int sortingOrder; }
