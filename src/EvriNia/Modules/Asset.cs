@@ -59,7 +59,7 @@ namespace EvriNia.Modules
 
     public static class Materials
     {
-        private static Shader hotpoo;
+        private static Shader standardShader;
 
         /// <summary>
         /// The bundle's materials are switched to the game's standard shader, so they render like the game's own.
@@ -72,8 +72,8 @@ namespace EvriNia.Modules
                 Log.Error($"could not load material {materialName}. Make sure it is in the asset bundle");
                 return null;
             }
-            if (!hotpoo) hotpoo = Addressables.LoadAssetAsync<Shader>("RoR2/Base/Shaders/HGStandard.shader").WaitForCompletion();
-            if (hotpoo) material.shader = hotpoo;
+            if (!standardShader) standardShader = Addressables.LoadAssetAsync<Shader>("RoR2/Base/Shaders/HGStandard.shader").WaitForCompletion();
+            if (standardShader) material.shader = standardShader;
             return material;
         }
     }
