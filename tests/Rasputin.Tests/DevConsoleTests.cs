@@ -11,8 +11,6 @@ namespace Rasputin.Tests
     // Jobs 22-26: the dev console, typed as `rasputin <Name> [arg]` into the started host.
     public class DevConsoleTests : Session
     {
-        static CharacterBody[] Enemies() => CharacterBody.readOnlyInstancesList.Where(b => b.teamComponent.teamIndex == TeamIndex.Monster && b.healthComponent.alive).ToArray();
-
         [Fact]
         public void SceneCommandsSpawnKillTeleportAndRespawn()
         {

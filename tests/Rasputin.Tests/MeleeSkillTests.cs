@@ -18,8 +18,6 @@ namespace Rasputin.Tests
             Player.RecalculateStats();
         }
 
-        static CharacterBody[] Enemies() => CharacterBody.readOnlyInstancesList.Where(b => b.teamComponent.teamIndex == TeamIndex.Monster).ToArray();
-
         // Lemurians `dist` m ahead with `hp` health each, the player aimed at the nearest.
         static CharacterBody[] Spawn(int n, int dist, float hp = 1000f)
         {

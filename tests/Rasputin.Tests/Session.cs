@@ -1,5 +1,6 @@
 using Console = System.Console;
 using System.IO;
+using System.Linq;
 using RoR2;
 
 namespace Rasputin.Tests
@@ -14,6 +15,8 @@ namespace Rasputin.Tests
         }
 
         protected static CharacterBody Player => LocalUserManager.GetFirstLocalUser().cachedBody;
+
+        protected static CharacterBody[] Enemies() => CharacterBody.readOnlyInstancesList.Where(b => b.teamComponent.teamIndex == TeamIndex.Monster && b.healthComponent.alive).ToArray();
 
         /// <summary>Types each line into the host and returns what they print.</summary>
         protected static string Type(params string[] lines)
