@@ -589,6 +589,7 @@ namespace EvriNia.Survivors.Rasputin.Components
             FlipDash.debugDirectionOverride = new Vector3(F(arr[0]), F(arr[1]), F(arr[2]));
             GenericSkill utility = body.skillLocator.utility;
             bool began = utility && utility.ExecuteIfReady();
+            if (!began) FlipDash.debugDirectionOverride = null;
             return "dash executed=" + began + " from " + body.footPosition.ToString("F1");
         }
 

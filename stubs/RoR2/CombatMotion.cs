@@ -11,10 +11,10 @@ namespace RoR2
             public bool down, hasPressBeenClaimed;
             public void PushState(bool newState) { hasPressBeenClaimed &= newState; down = newState; }
         }
-        Vector3 aim = Vector3.forward;
+        Vector3? aim;
         [NonSerialized] public Vector3 moveVector;
         readonly ButtonState[] skills = { new ButtonState(), new ButtonState(), new ButtonState(), new ButtonState() };
-        public Vector3 aimDirection { get => aim; set => aim = value.normalized; }
+        public Vector3 aimDirection { get => aim ?? transform.forward; set => aim = value.normalized; }
         public Vector3 aimOrigin
         {
             get

@@ -102,7 +102,7 @@ namespace RoR2
             _def = def;
             stateMachine = def ? EntityStateMachine.FindByCustomName(gameObject, def.activationStateMachineName) : null;
             if (def) skillInstanceData = def.OnAssigned(this);
-            if (def && stock < maxStock) stock = maxStock;
+            if (def) stock = maxStock;
         }
         public void SetBonusStockFromBody(int n) => bonusStock = n;
         public void RunRecharge(float dt)

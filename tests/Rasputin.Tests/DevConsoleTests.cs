@@ -141,6 +141,12 @@ namespace Rasputin.Tests
             Assert.Contains("no master prefab Nope", Type("rasputin SpawnEnemy Nope,1,20"));
             Assert.Contains("unknown rasputin command: Bogus", Type("rasputin Bogus"));
 
+            Type("rasputin UseSkill utility");
+            Assert.Contains("dash executed=False", Type("rasputin DashToward 0,1,0"));
+            Type("tick 1", "rasputin ResetCooldowns");
+            Assert.Contains("executed=True", Type("rasputin UseSkill utility", "tick 0.3"));
+            Assert.True(Player.footPosition.y < 0.5f && Player.footPosition.z > 15f);
+
             Player.healthComponent.Suicide();
             Type("tick 0.1");
             foreach (string command in new[] { "UseSkill secondary", "SpawnEnemies 3", "SetCaseTier 1", "Stats", "Move 1,0", "GodMode 1", "Report" })
