@@ -18,12 +18,8 @@ namespace EvriNia
         public const string MODNAME = "Rasputin";
         public const string MODVERSION = "1.0.0";
 
-        public static RasputinPlugin instance;
-
         private void Awake()
         {
-            instance = this;
-
             Log.Init(Logger);
             Modules.Config.MyConfig = Config;
 
@@ -39,7 +35,7 @@ namespace EvriNia
         {
             string name = args.Count > 0 ? args[0] : "";
             MethodInfo method = typeof(RasputinDev).GetMethod(name, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase)
-                ?? typeof(RasputinSkins).GetMethod(name.Equals("DevClearCase", StringComparison.OrdinalIgnoreCase) ? "DevClearCase" : "", BindingFlags.Public | BindingFlags.Static);
+                ?? (name.Equals("DevClearCase", StringComparison.OrdinalIgnoreCase) ? typeof(RasputinSkins).GetMethod("DevClearCase") : null);
             string arg = args.Count > 1 ? string.Join(" ", args.userArgs.Skip(1)) : null;
             UnityEngine.Debug.Log(method == null ? $"unknown rasputin command: {name}"
                 : method.Invoke(null, method.GetParameters().Length == 0 ? null : new object[] { arg }));

@@ -20,7 +20,6 @@ namespace BepInEx
     {
         public BepInDependency(string DependencyGUID) { }
     }
-    public class PluginInfo { public BepInPlugin Metadata; public string Location; }
     public static class Paths
     {
         public static string BepInExRootPath = Path.Combine(AppContext.BaseDirectory, "BepInEx");
@@ -28,13 +27,11 @@ namespace BepInEx
     }
     public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
     {
-        public PluginInfo Info { get; }
         protected ManualLogSource Logger { get; }
         public ConfigFile Config { get; }
         protected BaseUnityPlugin()
         {
             var m = GetType().GetCustomAttribute<BepInPlugin>();
-            Info = new PluginInfo { Metadata = m, Location = GetType().Assembly.Location };
             Logger = new ManualLogSource(m.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, m.GUID + ".cfg"), true);
         }
@@ -87,15 +84,13 @@ namespace BepInEx.Configuration
     }
     public sealed class ConfigEntry<T> : ConfigEntryBase
     {
-        T value;
         internal override Type SettingType => typeof(T);
         internal override object Boxed => Value;
-        public T Value { get => value; set { this.value = value; if (ConfigFile.SaveOnConfigSet) ConfigFile.Save(); } }
-        internal void Init(T v) => value = v;
+        public T Value { get; internal set; }
     }
     public class ConfigFile
     {
-        public string ConfigFilePath; public bool SaveOnConfigSet = true;
+        public string ConfigFilePath;
         readonly List<ConfigEntryBase> entries = new List<ConfigEntryBase>();
         readonly Dictionary<(string, string), string> read = new Dictionary<(string, string), string>();
         public ConfigFile(string configPath, bool saveOnInit)
@@ -116,9 +111,9 @@ namespace BepInEx.Configuration
             var e = new ConfigEntry<T> { ConfigFile = this, Definition = new ConfigDefinition(section, key), Description = configDescription, Default = defaultValue };
             var v = defaultValue;
             if (read.TryGetValue((section, key), out var s)) try { v = (T)ConfigEntryBase.Parse(s, typeof(T)); } catch (Exception) { }
-            e.Init(v);
+            e.Value = v;
             entries.Add(e);
-            if (SaveOnConfigSet) Save();
+            Save();
             return e;
         }
         public void Save()

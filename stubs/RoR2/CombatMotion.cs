@@ -66,13 +66,6 @@ namespace RoR2
             set { value.y = 0f; if (value.sqrMagnitude < 1e-6f) return; yaw = Mathf.Atan2(value.x, value.z) * Mathf.Rad2Deg; set = true; Apply(); }
         }
         void Apply() { if (targetTransform) targetTransform.rotation = Quaternion.Euler(0f, yaw, 0f); }
-        void FixedUpdate()
-        {
-            var v = new Vector3(moveVector.x, 0f, moveVector.z);
-            if (v.sqrMagnitude < 1e-4f) return;
-            if (!set) { yaw = transform.eulerAngles.y; set = true; }
-            yaw = Mathf.MoveTowardsAngle(yaw, Mathf.Atan2(v.x, v.z) * Mathf.Rad2Deg, 720f * Time.fixedDeltaTime);
-            Apply();
-        }
+        void FixedUpdate() => forward = moveVector;
     }
 }

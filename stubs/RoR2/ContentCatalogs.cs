@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RoR2.Audio;
 using RoR2.ContentManagement;
-using RoR2.Skills;
 using UnityEngine;
 namespace RoR2
 {
@@ -18,13 +17,10 @@ namespace RoR2
             MasterCatalog.masters = All(packs, p => p.masterPrefabs);
             ProjectileCatalog.projectiles = All(packs, p => p.projectilePrefabs);
             SurvivorCatalog.survivors = All(packs, p => p.survivorDefs);
-            SkillCatalog.skills = All(packs, p => p.skillDefs);
-            SkillCatalog.families = All(packs, p => p.skillFamilies);
             BuffCatalog.buffs = All(packs, p => p.buffDefs);
             EffectCatalog.effects = All(packs, p => p.effectDefs);
             NetworkSoundEventCatalog.sounds = All(packs, p => p.networkSoundEventDefs);
             UnlockableCatalog.unlockables = All(packs, p => p.unlockableDefs);
-            EntityStateCatalog.states = All(packs, p => p.entityStateTypes);
             for (int i = 0; i < BodyCatalog.bodies.Count; i++) { var b = BodyCatalog.bodies[i].GetComponent<CharacterBody>(); if (b) b.bodyIndex = (BodyIndex)i; }
             for (int i = 0; i < BuffCatalog.buffs.Count; i++) BuffCatalog.buffs[i].buffIndex = (BuffIndex)i;
             for (int i = 0; i < NetworkSoundEventCatalog.sounds.Count; i++) NetworkSoundEventCatalog.sounds[i].index = (NetworkSoundEventIndex)i;
@@ -68,15 +64,6 @@ namespace RoR2
     {
         internal static List<UnlockableDef> unlockables = new List<UnlockableDef>();
         public static UnlockableDef GetUnlockableDef(string name) => unlockables.Find(u => u.cachedName == name);
-    }
-    public static class SkillCatalog
-    {
-        internal static List<SkillDef> skills = new List<SkillDef>();
-        internal static List<SkillFamily> families = new List<SkillFamily>();
-    }
-    public static class EntityStateCatalog
-    {
-        internal static List<Type> states = new List<Type>();
     }
 }
 namespace RoR2.Audio

@@ -114,7 +114,7 @@ namespace RoR2.Projectile
             // Grenades (those that explode) fall in an arc under the game's gravity; the rest fly where they face.
             if (!GetComponent<ProjectileImpactExplosion>()) velocity = transform.forward * desiredForwardSpeed;
             else if (!flying) { flying = true; velocity = transform.forward * desiredForwardSpeed; }
-            else velocity.y -= 30f * dt;
+            else velocity += Physics.gravity * dt;
             Vector3 a = transform.position, ab = velocity * dt;
             float tHit = a.y + ab.y < 0f ? (a.y <= 0f ? 0f : a.y / -ab.y) : 2f;
             CharacterBody victim = null;

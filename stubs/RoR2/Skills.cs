@@ -75,7 +75,6 @@ namespace RoR2
     {
         public string skillName;
         public SkillFamily _skillFamily;
-        public bool hideInCharacterSelect;
         public float cooldownScale = 1f;
         [NonSerialized] public int stock;
         [NonSerialized] public SkillDef.BaseSkillInstanceData skillInstanceData;

@@ -85,7 +85,6 @@ namespace RoR2
             {
                 var g = hurtBoxGroup;
                 var h = g && g.mainHurtBox ? g.mainHurtBox : GetComponentInChildren<HurtBox>(true);
-                if (!h && gameObject.activeInHierarchy && !GameObject.IsPrefab(gameObject)) h = gameObject.AddComponent<HurtBox>();
                 if (h && !h.healthComponent) h.healthComponent = healthComponent;
                 return h;
             }

@@ -139,7 +139,6 @@ namespace RoR2
         [Serializable] public struct MeshReplacement { public Renderer renderer; public Mesh mesh; }
         public Sprite icon;
         public string nameToken;
-        public UnlockableDef unlockableDef;
         public GameObject rootObject;
         public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
         public MeshReplacement[] meshReplacements = new MeshReplacement[0];

@@ -11,7 +11,7 @@ namespace RoR2
     public enum ItemIndex { None = -1 }
     public class ItemDef : ScriptableObject { public Sprite pickupIconSprite; }
     // The game's items the dev console can give by name; each 57 Leaf Clover (Clover) is a point of its master's luck.
-    public static class ItemCatalog { public static ItemIndex FindItemIndex(string name) => (ItemIndex)Array.IndexOf(new[] { "Clover", "StickyBomb" }, name); }
+    public static class ItemCatalog { public static ItemIndex FindItemIndex(string name) => (ItemIndex)Array.IndexOf(new[] { "Clover" }, name); }
     public class Inventory : MonoBehaviour
     {
         readonly Dictionary<ItemIndex, int> items = new Dictionary<ItemIndex, int>();

@@ -16,9 +16,8 @@ namespace UnityEngine.Networking
 
     public class NetworkReader
     {
-        readonly List<object> values;
+        readonly List<object> values = new List<object>();
         int next;
-        public NetworkReader(NetworkWriter writer) => values = writer.values;
         internal T Take<T>() => (T)values[next++];
         public byte ReadByte() => Take<byte>();
         public Vector3 ReadVector3() => Take<Vector3>();

@@ -66,7 +66,6 @@ namespace UnityEngine
         internal bool activeSelf = true, isPrefab;
         public int layer;
         internal bool Live => !isPrefab && !destroyed;
-        internal static bool IsPrefab(GameObject g) => g != null && g.isPrefab;
         public GameObject(string name) : this(name, false, typeof(Transform)) { }
         public GameObject(string name, params Type[] components) : this(name, false, components.Prepend(typeof(Transform)).ToArray()) { }
         internal GameObject(string name, bool prefab, params Type[] components)

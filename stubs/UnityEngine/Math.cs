@@ -228,7 +228,7 @@ namespace UnityEngine
     // The world is an open flat floor at y = 0: casts hit only where they cross it from above.
     public static class Physics
     {
-        public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+        public static Vector3 gravity = new Vector3(0, -30f, 0);
         static bool Cast(Vector3 o, Vector3 d, float max, out RaycastHit hit)
         {
             hit = default;

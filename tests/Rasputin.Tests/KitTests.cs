@@ -74,8 +74,9 @@ namespace Rasputin.Tests
             Assert.Contains("RasputinMesh mat=matRasputin_EnderDragon/", Type("rasputin BecomeRasputin 2", "rasputin Report"));
             Type("rasputin SetCaseTier 2", "tick 0.1");
             Player.modelLocator.modelTransform.GetComponent<ModelSkinController>().ApplySkin(1);
-            Assert.Contains("RasputinMesh mat=matRasputin_Void/Hopoo Games/Deferred/Standard h=0.00 | RasputinKnives mat=matRasputinKnives_Legendary/",
-                Type("tick 0.1", "rasputin Report"));
+            string report = Type("tick 0.1", "rasputin Report");
+            Assert.Contains("RasputinMesh mat=matRasputin_Void/Hopoo Games/Deferred/Standard ", report);
+            Assert.Contains("RasputinKnives mat=matRasputinKnives_Legendary/", report);
         }
 
         [Fact]

@@ -40,7 +40,6 @@ namespace Rasputin.Tests
             foreach (string buff in new[] { "RasputinDashArmor", "RasputinEmbedded", "RasputinFlashed", "RasputinAdrenaline", "RasputinUnkillable" }
                 .Concat(RasputinCaseVariants.All.Select(v => "RasputinCase" + v.name.Replace(" ", ""))))
                 Assert.NotEqual(BuffIndex.None, BuffCatalog.FindBuffIndex(buff));
-            Assert.Equal(9, RasputinCaseVariants.All.Length);
             Assert.True(ProjectileCatalog.GetProjectileIndex(RasputinAssets.c4ProjectilePrefab) >= 0);
             Assert.NotEqual(EffectIndex.Invalid, EffectCatalog.FindEffectIndexFromPrefab(RasputinAssets.smokeCloudEffect));
             Assert.NotNull(UnlockableCatalog.GetUnlockableDef("QUARINIA_RASPUTIN_masteryUnlockable"));

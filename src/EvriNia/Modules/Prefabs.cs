@@ -163,7 +163,7 @@ namespace EvriNia.Modules
         }
 
         //this is the main state machine: the body's movement. skills on "Body" replace the main state while they run
-        public static void AddMainEntityStateMachine(GameObject bodyPrefab, string machineName = "Body", Type mainStateType = null, Type initialStateType = null)
+        public static void AddMainEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initialStateType)
         {
             EntityStateMachine entityStateMachine = AddMachine(bodyPrefab, machineName, mainStateType ?? typeof(GenericCharacterMain), initialStateType ?? typeof(SpawnTeleporterState));
 
@@ -172,7 +172,7 @@ namespace EvriNia.Modules
         }
 
         //extra machines run skills beside the body's; addToHurt puts them in Idle when the body is stunned
-        public static void AddEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType = null, Type initialStateType = null, bool addToHurt = true, bool addToDeath = true)
+        public static void AddEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initialStateType, bool addToHurt, bool addToDeath)
         {
             EntityStateMachine entityStateMachine = AddMachine(bodyPrefab, machineName, mainStateType ?? typeof(Idle), initialStateType ?? typeof(Idle));
 
