@@ -34,8 +34,8 @@ namespace RoR2
     }
     public static class NetworkExtensions
     {
-        public static void Write(this UnityEngine.Networking.NetworkWriter w, HurtBoxReference r) => w.Put(r);
-        public static HurtBoxReference ReadHurtBoxReference(this UnityEngine.Networking.NetworkReader r) => r.Take<HurtBoxReference>();
+        public static void Write(this UnityEngine.Networking.NetworkWriter w, HurtBoxReference r) { }
+        public static HurtBoxReference ReadHurtBoxReference(this UnityEngine.Networking.NetworkReader r) => default;
     }
     public class HurtBoxGroup : MonoBehaviour
     {

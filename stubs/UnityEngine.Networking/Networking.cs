@@ -1,6 +1,4 @@
-// Stand-in for the game engine's networking (UnityEngine.Networking): one host, values kept in memory. Not the engine.
-using System.Collections.Generic;
-
+// Stand-in for the game engine's networking (UnityEngine.Networking): one host, so nothing is sent and no reader is ever made. Not the engine.
 namespace UnityEngine.Networking
 {
     public static class NetworkServer { public static bool active = true; }
@@ -8,18 +6,13 @@ namespace UnityEngine.Networking
 
     public class NetworkWriter
     {
-        internal readonly List<object> values = new List<object>();
-        internal void Put(object value) => values.Add(value);
-        public void Write(byte value) => Put(value);
-        public void Write(Vector3 value) => Put(value);
+        public void Write(byte value) { }
+        public void Write(Vector3 value) { }
     }
 
     public class NetworkReader
     {
-        readonly List<object> values = new List<object>();
-        int next;
-        internal T Take<T>() => (T)values[next++];
-        public byte ReadByte() => Take<byte>();
-        public Vector3 ReadVector3() => Take<Vector3>();
+        public byte ReadByte() => default;
+        public Vector3 ReadVector3() => default;
     }
 }
