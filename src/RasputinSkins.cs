@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using EvriNia.Modules;
 using RoR2;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace EvriNia.Survivors.Rasputin
 {
@@ -50,6 +51,11 @@ namespace EvriNia.Survivors.Rasputin
             if (!body)
             {
                 return "no body";
+            }
+            // Buffs are removed on the host alone; on a client the loop below would never end.
+            if (!NetworkServer.active)
+            {
+                return "host only";
             }
             int cleared = 0;
             // The variant buffs are case buffs too: their stats apply while any is held.

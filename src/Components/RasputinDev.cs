@@ -669,6 +669,8 @@ namespace EvriNia.Survivors.Rasputin.Components
                 mask |= 1 << r.gameObject.layer;
 
             GameObject camGo = new GameObject("RasputinDevCam");
+            RenderTexture rt = null;
+            Texture2D tex = null;
             try
             {
                 Camera cam = camGo.AddComponent<Camera>();
@@ -683,13 +685,13 @@ namespace EvriNia.Survivors.Rasputin.Components
                 cam.renderingPath = RenderingPath.DeferredShading;
 
                 int width = 900, height = 1100;
-                RenderTexture rt = new RenderTexture(width, height, 24, RenderTextureFormat.ARGB32);
+                rt = new RenderTexture(width, height, 24, RenderTextureFormat.ARGB32);
                 cam.targetTexture = rt;
                 cam.Render();
                 // ReadPixels copies from whichever RenderTexture is currently active. The active
                 // texture is therefore set just before the read and cleared right after it.
                 RenderTexture.active = rt;
-                Texture2D tex = new Texture2D(rt.width, rt.height, TextureFormat.RGB24, false);
+                tex = new Texture2D(rt.width, rt.height, TextureFormat.RGB24, false);
                 tex.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
                 RenderTexture.active = null;
 
@@ -698,10 +700,13 @@ namespace EvriNia.Survivors.Rasputin.Components
                 File.WriteAllBytes(Path.Combine(dir2, a[0] + ".png"), tex.EncodeToPNG());
 
                 cam.targetTexture = null;
-                Object.Destroy(rt);
-                Object.Destroy(tex);
             }
-            finally { Object.Destroy(camGo); }
+            finally
+            {
+                Object.Destroy(camGo);
+                if (rt) Object.Destroy(rt);
+                if (tex) Object.Destroy(tex);
+            }
             return "rendered " + a[0] + " (mask " + mask + ")";
         }
 

@@ -168,9 +168,9 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
                 if (target)
                 {
                     direction = (target.transform.position - origin).normalized;
-                    // Integer division gives 0, 1 or 2 per pass, spreading repeat knives by 12
-                    // degrees steps around each target.
-                    direction = Quaternion.AngleAxis((i / Mathf.Max(1, nearby.Count) - 0.5f) * 12f, Vector3.up) * direction;
+                    // Integer division gives the pass, spreading repeat knives by 12 degrees steps
+                    // centred on each target: one enemy takes -30 to 30, three take -6 and 6.
+                    direction = Quaternion.AngleAxis((i / nearby.Count - (knivesToThrow - 1 - i % nearby.Count) / nearby.Count * 0.5f) * 12f, Vector3.up) * direction;
                 }
                 else
                 {

@@ -158,7 +158,7 @@ namespace RoR2
         public void SetBuffCount(BuffIndex i, int n) { Count(i, n); RecalculateStats(); }
         public void AddBuff(BuffIndex i) { var d = Def(i); if (i == BuffIndex.None || d && !d.canStack && HasBuff(i)) return; SetBuffCount(i, GetBuffCount(i) + 1); }
         public void AddBuff(BuffDef d) => AddBuff(I(d));
-        public void RemoveBuff(BuffIndex i) { if (HasBuff(i)) SetBuffCount(i, GetBuffCount(i) - 1); }
+        public void RemoveBuff(BuffIndex i) { if (UnityEngine.Networking.NetworkServer.active && HasBuff(i)) SetBuffCount(i, GetBuffCount(i) - 1); }
         public void RemoveBuff(BuffDef d) => RemoveBuff(I(d));
         public void AddTimedBuff(BuffDef d, float duration) => AddTimedBuff(d, duration, int.MaxValue);
         public void AddTimedBuff(BuffDef d, float duration, int maxStacks)

@@ -42,6 +42,16 @@ namespace Rasputin.Tests
             Assert.Contains("case Legendary Gold Rush", gold);
             Assert.Contains("jumps=2", gold);
             Assert.Contains("variant=Ruby Rush tier=1", Type("rasputin SetCaseTier Ruby Rush"));
+            UnityEngine.Networking.NetworkServer.active = false;
+            try
+            {
+                string cleared = null;
+                var onClient = new System.Threading.Thread(() => cleared = Type("rasputin DevClearCase")) { IsBackground = true };
+                onClient.Start();
+                Assert.True(onClient.Join(5000), "DevClearCase hung on a client");
+                Assert.Contains("host only", cleared);
+            }
+            finally { UnityEngine.Networking.NetworkServer.active = true; }
             Assert.Contains("removed 2 case buffs", Type("rasputin DevClearCase"));
             Assert.Contains("variant=none tier=-1", Type("rasputin Stats"));
             Assert.Contains("case forced", Type("rasputin ForceCase"));
