@@ -351,7 +351,7 @@ namespace EvriNia.Survivors.Rasputin
             foreach (ProjectileSteerTowardTarget steer in dashKnifeProjectilePrefab.GetComponents<ProjectileSteerTowardTarget>()) steer.rotationSpeed = 900f;
             foreach (ProjectileDirectionalTargetFinder finder in dashKnifeProjectilePrefab.GetComponents<ProjectileDirectionalTargetFinder>())
             {
-                finder.lookRange = 45f;
+                finder.lookRange = RasputinStaticValues.dashKnifeRange;
                 finder.allowTargetLoss = false;
             }
             SetDamageType(dashKnifeProjectilePrefab, DamageTypeCombo.GenericUtility);
@@ -367,7 +367,7 @@ namespace EvriNia.Survivors.Rasputin
             kunaiProjectilePrefab = CloneProjectile("RoR2/Base/Bandit2/Bandit2ShivProjectile.prefab", "Prefabs/Projectiles/Bandit2ShivProjectile", "RasputinKunaiProjectile");
             if (!kunaiProjectilePrefab) return;
             ProjectileSimple ps = kunaiProjectilePrefab.GetComponent<ProjectileSimple>();
-            if (ps) ps.desiredForwardSpeed = 140f;
+            if (ps) ps.desiredForwardSpeed = RasputinStaticValues.kunaiSpeed;
             SetDamageType(kunaiProjectilePrefab, DamageTypeCombo.GenericPrimary);
             ProjectileController pc = kunaiProjectilePrefab.GetComponent<ProjectileController>();
             if (pc) pc.procCoefficient = 1f;
@@ -381,14 +381,14 @@ namespace EvriNia.Survivors.Rasputin
             ProjectileImpactExplosion pie = flashbangProjectilePrefab.GetComponent<ProjectileImpactExplosion>();
             if (pie)
             {
-                pie.blastRadius = 8f;
+                pie.blastRadius = RasputinStaticValues.flashBlastRadius;
                 pie.blastDamageCoefficient = 1f;
                 // With no falloff, every enemy inside the 8 m radius gets the full stun and
                 // damage.
                 pie.falloffModel = BlastAttack.FalloffModel.None;
                 pie.bonusBlastForce = Vector3.zero;
                 pie.timerAfterImpact = true;
-                pie.lifetimeAfterImpact = 0.6f;
+                pie.lifetimeAfterImpact = RasputinStaticValues.flashFuseAfterImpact;
                 pie.lifetime = 2.5f;
                 if (flashEffect)
                 {
@@ -413,7 +413,7 @@ namespace EvriNia.Survivors.Rasputin
             {
                 SetDamageType(molotovPoolPrefab, burn);
                 ProjectileDotZone dotZone = molotovPoolPrefab.GetComponent<ProjectileDotZone>();
-                if (dotZone) dotZone.lifetime = 7f;
+                if (dotZone) dotZone.lifetime = RasputinStaticValues.molotovPoolDuration;
             }
             SetDamageType(molotovProjectilePrefab, burn);
             ProjectileSimple ps = molotovProjectilePrefab.GetComponent<ProjectileSimple>();
@@ -534,13 +534,13 @@ namespace EvriNia.Survivors.Rasputin
             ProjectileImpactExplosion pie = c4ProjectilePrefab.GetComponent<ProjectileImpactExplosion>();
             if (pie)
             {
-                pie.blastRadius = 14f;
+                pie.blastRadius = RasputinStaticValues.c4Radius;
                 pie.blastDamageCoefficient = 1f;
                 // SweetSpot falloff deals more damage to targets near the centre of the 14 m
                 // blast.
                 pie.falloffModel = BlastAttack.FalloffModel.SweetSpot;
                 pie.timerAfterImpact = true;
-                pie.lifetimeAfterImpact = 3f;
+                pie.lifetimeAfterImpact = RasputinStaticValues.c4Fuse;
                 pie.lifetime = 12f;
                 // With these flags the bomb neither explodes nor disappears on touching enemies or
                 // terrain; impacts only start the 3 s fuse, and the 12 s lifetime detonates it if

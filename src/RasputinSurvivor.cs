@@ -479,9 +479,9 @@ namespace EvriNia.Survivors.Rasputin
                 // Each adrenaline stack adds 12% damage, 12% attack speed and 8% move speed,
                 // summed with other multiplier bonuses rather than compounded. For example, 5
                 // stacks give +0.60 damage, +0.60 attack speed and +0.40 move speed.
-                args.damageMultAdd += 0.12f * adCount;
-                args.attackSpeedMultAdd += 0.12f * adCount;
-                args.moveSpeedMultAdd += 0.08f * adCount;
+                args.damageMultAdd += RasputinStaticValues.adrenalineDamage * adCount;
+                args.attackSpeedMultAdd += RasputinStaticValues.adrenalineAttackSpeed * adCount;
+                args.moveSpeedMultAdd += RasputinStaticValues.adrenalineMoveSpeed * adCount;
             }
         }
     }

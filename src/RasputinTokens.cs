@@ -39,14 +39,13 @@ namespace EvriNia.Survivors.Rasputin
         /// </summary>
         private static string PassiveDescription()
         {
-            // Whole-number percents for the three tiers, e.g. 0.55 gives 55. They are typed in
-            // here rather than read from the roll, so they must be edited by hand if the odds
-            // change.
+            // Whole-number percents for the three tiers, e.g. 0.55 gives 55. Common takes what
+            // rare and legendary leave.
             int[] percents = new int[]
             {
-                (int)Math.Round(0.55f * 100f),
-                (int)Math.Round(35.0),
-                (int)Math.Round(10.0)
+                (int)Math.Round((1f - RasputinStaticValues.rareChance - RasputinStaticValues.legendaryChance) * 100f),
+                (int)Math.Round(RasputinStaticValues.rareChance * 100f),
+                (int)Math.Round(RasputinStaticValues.legendaryChance * 100f)
             };
 
             return "At the start of every stage, <style=cIsUtility>open a case</style> for a bonus that lasts the whole stage: "
@@ -109,32 +108,32 @@ namespace EvriNia.Survivors.Rasputin
 
             Language.Add(KeywordEmbed,
                 Tokens.KeywordText("Embed",
-                    $"The knife stays stuck in the enemy for <style=cIsUtility>{10f}s</style> (up to <style=cIsUtility>{10}</style> per enemy). "
+                    $"The knife stays stuck in the enemy for <style=cIsUtility>{RasputinStaticValues.embedDuration}s</style> (up to <style=cIsUtility>{RasputinStaticValues.embedMaxStacks}</style> per enemy). "
                     + "<style=cIsDamage>Rip</style> tears embedded knives back out."));
 
             // Rip damage is 100% per knife, so five embedded knives read as five hits at that
             // rate.
             Language.Add(KeywordRip,
                 Tokens.KeywordText("Rip",
-                    $"Tear every embedded knife out of the enemy for {Dmg(1f)} per knife."));
+                    $"Tear every embedded knife out of the enemy for {Dmg(RasputinStaticValues.ripDamageCoefficientPerKnife)} per knife."));
 
             Language.Add(KeywordFlashed,
                 Tokens.KeywordText("Flashed",
-                    $"Every hit against a Flashed enemy is a <style=cIsDamage>Critical Strike</style>. Lasts <style=cIsUtility>{4f}s</style>."));
+                    $"Every hit against a Flashed enemy is a <style=cIsDamage>Critical Strike</style>. Lasts <style=cIsUtility>{RasputinStaticValues.flashedDuration}s</style>."));
 
             Language.Add(KeywordAdrenaline,
                 Tokens.KeywordText("Adrenaline",
-                    $"Each stack grants <style=cIsDamage>+{Pct(0.12f)} damage</style>, "
-                    + $"<style=cIsDamage>+{Pct(0.12f)} attack speed</style> "
-                    + $"and <style=cIsUtility>+{Pct(0.08f)} movement speed</style>. "
-                    + $"Up to {5} stacks for {10f}s."));
+                    $"Each stack grants <style=cIsDamage>+{Pct(RasputinStaticValues.adrenalineDamage)} damage</style>, "
+                    + $"<style=cIsDamage>+{Pct(RasputinStaticValues.adrenalineAttackSpeed)} attack speed</style> "
+                    + $"and <style=cIsUtility>+{Pct(RasputinStaticValues.adrenalineMoveSpeed)} movement speed</style>. "
+                    + $"Up to {RasputinStaticValues.adrenalineMaxStacks} stacks for {RasputinStaticValues.adrenalineDuration}s."));
 
             Language.Add(KeywordUnkillable,
                 Tokens.KeywordText("Unkillable", "Your health <style=cIsHealth>cannot drop below 1</style>."));
 
             Language.Add(KeywordTapFire,
                 Tokens.KeywordText("Tap Fire",
-                    $"The first throw after <style=cIsUtility>{1f}s</style> without throwing is always a <style=cIsDamage>Critical Strike</style>."));
+                    $"The first throw after <style=cIsUtility>{RasputinStaticValues.kunaiTapWindow}s</style> without throwing is always a <style=cIsDamage>Critical Strike</style>."));
 
             Language.Add(KeywordCase,
                 Tokens.KeywordText("Case Bonus",
@@ -148,15 +147,13 @@ namespace EvriNia.Survivors.Rasputin
             // --- Primary ---
 
             Language.Add(prefix + "PRIMARY_KARAMBIT_NAME", "Karambit");
-            // Third-slash and base numbers are typed in; they must be kept in step with the
-            // skill's real coefficients by hand.
             Language.Add(prefix + "PRIMARY_KARAMBIT_DESCRIPTION",
-                $"<style=cIsUtility>Agile.</style> Slash for {Dmg(2.2f)}. "
-                + $"Every third slash deals {Dmg(3.6f)} and <style=cIsDamage>Rips</style>.");
+                $"<style=cIsUtility>Agile.</style> Slash for {Dmg(RasputinStaticValues.karambitDamageCoefficient)}. "
+                + $"Every third slash deals {Dmg(RasputinStaticValues.karambitFinisherCoefficient)} and <style=cIsDamage>Rips</style>.");
 
             Language.Add(prefix + "PRIMARY_KUNAI_NAME", "Kunai");
             Language.Add(prefix + "PRIMARY_KUNAI_DESCRIPTION",
-                $"<style=cIsUtility>Agile.</style> Throw a kunai for {Dmg(1.6f)} that <style=cIsUtility>Embeds</style>. <style=cIsUtility>Tap Fire</style>.");
+                $"<style=cIsUtility>Agile.</style> Throw a kunai for {Dmg(RasputinStaticValues.kunaiDamageCoefficient)} that <style=cIsUtility>Embeds</style>. <style=cIsUtility>Tap Fire</style>.");
 
             // --- Secondary ---
 
@@ -165,34 +162,33 @@ namespace EvriNia.Survivors.Rasputin
             // so a tier color change has to be made in both places.
             Language.Add(prefix + "SECONDARY_SHURIKEN_DESCRIPTION",
                 $"<style=cIsUtility>Agile.</style>"
-                + $" Throw <style=cIsDamage>{3}</style> homing shurikens for {Dmg(1.6f)} each. "
+                + $" Throw <style=cIsDamage>{RasputinStaticValues.shurikenCount}</style> homing shurikens for {Dmg(RasputinStaticValues.shurikenDamageCoefficient)} each. "
                 + "Each one <style=cIsUtility>Embeds</style>. Holds 2 charges. "
                 + "<style=cIsUtility>Case Bonus:</style> +1 shuriken at <color=#FF2626>Rare</color>, +2 at <color=#FFCC4D>Legendary</color>.");
 
             Language.Add(prefix + "SECONDARY_FLASHBANG_NAME", "Flashbang");
             Language.Add(prefix + "SECONDARY_FLASHBANG_DESCRIPTION",
-                $"<style=cIsDamage>Stunning</style>. Throw a flashbang that pops for {Dmg(2f)}. "
-                + $"Every enemy within <style=cIsUtility>{40f}m</style> that is <style=cIsUtility>looking at it</style> is stunned for "
-                + $"<style=cIsUtility>{3f}s</style> and <style=cIsDamage>Flashed</style>.");
+                $"<style=cIsDamage>Stunning</style>. Throw a flashbang that pops for {Dmg(RasputinStaticValues.flashDamageCoefficient)}. "
+                + $"Every enemy within <style=cIsUtility>{RasputinStaticValues.flashRange}m</style> that is <style=cIsUtility>looking at it</style> is stunned for "
+                + $"<style=cIsUtility>{RasputinStaticValues.flashStunDuration}s</style> and <style=cIsDamage>Flashed</style>.");
 
             Language.Add(prefix + "SECONDARY_MOLOTOV_NAME", "Molotov");
             Language.Add(prefix + "SECONDARY_MOLOTOV_DESCRIPTION",
                 $"<style=cIsDamage>Ignite</style>. Throw a molotov that shatters for {Dmg(2.5f)} "
-                + $"and leaves a fire pool for <style=cIsUtility>{7f}s</style> that deals "
+                + $"and leaves a fire pool for <style=cIsUtility>{RasputinStaticValues.molotovPoolDuration}s</style> that deals "
                 + $"{Dmg(1f)} per second.");
 
             // --- Utility ---
 
             Language.Add(prefix + "UTILITY_DASH_NAME", "Flip Dash");
-            // Knife count and coefficient are typed in, e.g. 6 knives at 150% each.
             Language.Add(prefix + "UTILITY_DASH_DESCRIPTION",
                 $"Flip <style=cIsUtility>wherever you aim</style>, becoming <style=cIsUtility>invulnerable</style>, and hurl "
-                + $"<style=cIsDamage>{6}</style> homing knives at nearby enemies for {Dmg(1.5f)} each. "
+                + $"<style=cIsDamage>{RasputinStaticValues.dashKnifeCount}</style> homing knives at nearby enemies for {Dmg(RasputinStaticValues.dashKnifeDamageCoefficient)} each. "
                 + "The knives <style=cIsUtility>Embed</style>.");
 
             Language.Add(prefix + "UTILITY_SMOKE_NAME", "Smoke Grenade");
             Language.Add(prefix + "UTILITY_SMOKE_DESCRIPTION",
-                $"Throw a smoke grenade that fills a <style=cIsUtility>{10f}m</style> area for <style=cIsUtility>{8f}s</style>. "
+                $"Throw a smoke grenade that fills a <style=cIsUtility>{RasputinStaticValues.smokeRadius}m</style> area for <style=cIsUtility>{RasputinStaticValues.smokeDuration}s</style>. "
                 + "Allies inside are <style=cIsUtility>Cloaked</style> and move faster. Enemies inside are <style=cIsDamage>slowed by 50%</style>.");
 
             // --- Special ---
@@ -204,8 +200,8 @@ namespace EvriNia.Survivors.Rasputin
             // order: base, Rare, Legendary. A shorter array throws when this runs.
             Language.Add(prefix + "SPECIAL_EXECUTION_DESCRIPTION",
                 $"Lock on to an enemy. <style=cIsUtility>Blink behind it</style>, <style=cIsDamage>Stun</style> it and slash "
-                + $"<style=cIsDamage>{6} times</style> for {Dmg(1.5f)}, then "
-                + $"<style=cIsDamage>Backstab</style> for {Dmg(6f)}, which <style=cIsDamage>Rips</style> and "
+                + $"<style=cIsDamage>{RasputinStaticValues.executionHits} times</style> for {Dmg(RasputinStaticValues.executionDamageCoefficient)}, then "
+                + $"<style=cIsDamage>Backstab</style> for {Dmg(RasputinStaticValues.executionBackstabCoefficient)}, which <style=cIsDamage>Rips</style> and "
                 + $"<style=cIsHealth>executes</style> enemies below <style=cIsHealth>{Pct(thresholds[0])}</style> health. "
                 + "<style=cIsUtility>Invulnerable</style> throughout. "
                 + $"<style=cIsUtility>Case Bonus:</style> executes below {Pct(thresholds[1])} at <color=#FF2626>Rare</color> and "
@@ -216,16 +212,16 @@ namespace EvriNia.Survivors.Rasputin
             // 1.5 shows "150%".
             Language.Add(prefix + "SPECIAL_ROULETTE_DESCRIPTION",
                 $"Pull the trigger <style=cIsHealth>on yourself</style>. <style=cIsUtility>Click:</style> gain <style=cIsDamage>Adrenaline</style>, reset Secondary and Utility, and go "
-                + $"<style=cIsUtility>double or nothing</style> within {3f}s for twice the Adrenaline. "
-                + $"<style=cIsHealth>BANG:</style> take {Pct(0.25f)} max health (<style=cIsUtility>Unkillable</style> {4f}s) "
-                + $"and <style=cIsDamage>explode</style> for {Dmg(4f)} "
-                + $"(+{Pct(1.5f)} per Adrenaline, x streak). "
-                + $"<color=#FFCC4D>Legendary:</color> a golden round hits the nearest enemy for {Dmg(15f)}.");
+                + $"<style=cIsUtility>double or nothing</style> within {RasputinStaticValues.doubleOrNothingWindow}s for twice the Adrenaline. "
+                + $"<style=cIsHealth>BANG:</style> take {Pct(RasputinStaticValues.rouletteSelfDamageFraction)} max health (<style=cIsUtility>Unkillable</style> {RasputinStaticValues.unkillableDuration}s) "
+                + $"and <style=cIsDamage>explode</style> for {Dmg(RasputinStaticValues.rouletteBlastCoefficient)} "
+                + $"(+{Pct(RasputinStaticValues.rouletteBlastPerAdrenaline)} per Adrenaline, x streak). "
+                + $"<color=#FFCC4D>Legendary:</color> a golden round hits the nearest enemy for {Dmg(RasputinStaticValues.goldenRoundCoefficient)}.");
 
             Language.Add(prefix + "SPECIAL_C4_NAME", "C4");
             Language.Add(prefix + "SPECIAL_C4_DESCRIPTION",
-                $"Throw a C4 charge that sticks to terrain or enemies and detonates after <style=cIsUtility>{3f}s</style> "
-                + $"for {Dmg(20f)} in a <style=cIsUtility>{14f}m</style> radius. "
+                $"Throw a C4 charge that sticks to terrain or enemies and detonates after <style=cIsUtility>{RasputinStaticValues.c4Fuse}s</style> "
+                + $"for {Dmg(RasputinStaticValues.c4DamageCoefficient)} in a <style=cIsUtility>{RasputinStaticValues.c4Radius}m</style> radius. "
                 + "The blast <style=cIsDamage>Rips</style> every enemy it hits.");
 
             // This key comes from the same prefix plus "masteryAchievement" that

@@ -46,7 +46,7 @@ namespace EvriNia.Survivors.Rasputin.Components
         {
             this.body = this.GetComponent<RoR2.CharacterBody>();
             // Waits 4 seconds after the body exists before opening.
-            this.timer = 4f;
+            this.timer = RasputinStaticValues.caseFirstDelay;
             // The roulette skill reads this component, so it is added here if the prefab lacks it.
             if (!this.GetComponent<RasputinRouletteFeedback>()) this.gameObject.AddComponent<RasputinRouletteFeedback>();
         }
@@ -83,7 +83,7 @@ namespace EvriNia.Survivors.Rasputin.Components
             this.pendingVariant = RollVariant(this.pendingTier);
             // The grant lands at 3.2 s, while the spinning buff lasts 3.7 s and is cleared at
             // grant time.
-            this.pendingDelay = 3.2f;
+            this.pendingDelay = RasputinStaticValues.caseSpinDuration;
             RasputinCaseVariants.ClearServer(this.body);
             this.body.AddTimedBuff(RasputinBuffs.caseSpinning, 3.7f);
             // Recorded as opened before the result exists, so a death mid-reel cannot re-roll.
@@ -115,8 +115,8 @@ namespace EvriNia.Survivors.Rasputin.Components
         {
             float roll = UnityEngine.Random.value;
             // Base odds: 10% legendary, 35% rare, 55% common.
-            if (roll < 0.1f) return 2;
-            if (roll < 0.45f) return 1;
+            if (roll < RasputinStaticValues.legendaryChance) return 2;
+            if (roll < RasputinStaticValues.legendaryChance + RasputinStaticValues.rareChance) return 1;
             return 0;
         }
 

@@ -126,7 +126,7 @@ namespace EvriNia.Survivors.Rasputin.Components
             }
             // Falls back to the most common look in case float rounding leaves the weight sum just
             // under rValue.
-            return 3;
+            return MilSpec;
         }
 
         private void Awake()

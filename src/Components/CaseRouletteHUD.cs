@@ -74,9 +74,9 @@ namespace EvriNia.Survivors.Rasputin.Components
             float P(float v) => v * 100f;
             switch (tier)
             {
-                case 0: return string.Format("+{0:0}% attack speed", P(0.2f));
-                case 1: return string.Format("+{0:0}% attack speed   +{1:0}% damage   +{2:0}% move speed", P(0.3f), P(0.15f), P(0.2f));
-                default: return string.Format("+{0:0}% attack speed   +{1:0}% move speed   every hit crits and bleeds", P(0.5f), P(0.3f));
+                case 0: return string.Format("+{0:0}% attack speed", P(RasputinStaticValues.commonAttackSpeed));
+                case 1: return string.Format("+{0:0}% attack speed   +{1:0}% damage   +{2:0}% move speed", P(RasputinStaticValues.rareAttackSpeed), P(RasputinStaticValues.rareDamage), P(RasputinStaticValues.rareMoveSpeed));
+                default: return string.Format("+{0:0}% attack speed   +{1:0}% move speed   every hit crits and bleeds", P(RasputinStaticValues.legendaryAttackSpeed), P(RasputinStaticValues.legendaryMoveSpeed));
             }
         }
     }

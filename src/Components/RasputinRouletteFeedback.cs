@@ -47,7 +47,7 @@ namespace EvriNia.Survivors.Rasputin.Components {
         /// clamped to 1..6. Example: outcome 2, 4 chambers, seq 3 gives 1 + 2 + 9 + 54 = 66.
         /// </summary>
         public static int Encode(int outcome, int chambers, int seq) {
-            return 1 + outcome + 3 * (Mathf.Clamp(chambers, 1, 6) - 1) + Codes * seq;
+            return 1 + outcome + 3 * (Mathf.Clamp(chambers, 1, RasputinStaticValues.rouletteChambers) - 1) + Codes * seq;
         }
 
         /// <summary>
@@ -74,8 +74,8 @@ namespace EvriNia.Survivors.Rasputin.Components {
             pullStart = Time.time;
             // Mirrors ServerNextStreak with the same 3.75 s window and cap of 4, so the drum's
             // gain matches the server's streak.
-            localStreak = Time.time - localLastClick <= 3.75f
-                ? Mathf.Min(localStreak + 1, 4)
+            localStreak = Time.time - localLastClick <= RasputinStaticValues.doubleOrNothingWindow + StreakGrace
+                ? Mathf.Min(localStreak + 1, RasputinStaticValues.doubleOrNothingMaxStreak)
                 : 1;
             offerUntil = -1f;
             grantedStock = false;
@@ -91,8 +91,8 @@ namespace EvriNia.Survivors.Rasputin.Components {
         public int ServerNextStreak() {
             // Past the 3.75 s window the streak restarts at 1. Otherwise it grows by one, capped
             // at 4.
-            if (Time.time - serverLastClick > 3.75f) return 1;
-            return Mathf.Min(serverStreak + 1, 4);
+            if (Time.time - serverLastClick > RasputinStaticValues.doubleOrNothingWindow + StreakGrace) return 1;
+            return Mathf.Min(serverStreak + 1, RasputinStaticValues.doubleOrNothingMaxStreak);
         }
 
         public void ServerClicked(int streak) {
@@ -167,8 +167,8 @@ namespace EvriNia.Survivors.Rasputin.Components {
                     GenericSkill special = body.skillLocator.special;
                     // At a streak of 4 there is no further offer. A stock is granted only when the
                     // special is below max, and only that grant is undone later.
-                    if (localStreak < 4 && special) {
-                        offerUntil = Time.time + 3f;
+                    if (localStreak < RasputinStaticValues.doubleOrNothingMaxStreak && special) {
+                        offerUntil = Time.time + RasputinStaticValues.doubleOrNothingWindow;
                         if (special.stock < special.maxStock) {
                             special.AddOneStock();
                             grantedStock = true;

@@ -12,8 +12,8 @@ namespace EvriNia.Survivors.Rasputin.Components {
         /// The zone is a sphere of this radius with its height scaled, lasting duration seconds on
         /// the server.
         /// </summary>
-        public float radius = 10f;
-        public float duration = 8f;
+        public float radius = RasputinStaticValues.smokeRadius;
+        public float duration = RasputinStaticValues.smokeDuration;
         public TeamIndex team;
 
         private float age;

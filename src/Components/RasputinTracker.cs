@@ -11,13 +11,13 @@ namespace EvriNia.Survivors.Rasputin.Components {
     [RequireComponent(typeof(CharacterBody))]
     public class RasputinTracker : MonoBehaviour {
 
-        public float maxRange = 45f;
-        public float trackAngle = 30f;
+        public float maxRange = RasputinStaticValues.executionRange;
+        public float trackAngle = RasputinStaticValues.executionTrackAngle;
         /// <summary>
         /// Keep angle is wider than track angle, so a locked target is not lost to small aim drift.
         /// </summary>
-        public float keepAngle = 40f;
-        public float fallbackRange = 15f;
+        public float keepAngle = RasputinStaticValues.executionKeepAngle;
+        public float fallbackRange = RasputinStaticValues.executionFallbackRange;
         public float updateFrequency = 10f;
 
         private CharacterBody body;

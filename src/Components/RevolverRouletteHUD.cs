@@ -74,7 +74,7 @@ namespace EvriNia.Survivors.Rasputin.Components
         {
             var host = new GameObject("RasputinRevolverRoulette");
             var hud = host.AddComponent<RevolverRouletteHUD>();
-            hud.Build(Mathf.Clamp(chambers, 1, 6), golden);
+            hud.Build(Mathf.Clamp(chambers, 1, RasputinStaticValues.rouletteChambers), golden);
             return hud;
         }
 
@@ -181,7 +181,7 @@ namespace EvriNia.Survivors.Rasputin.Components
             // Skips the rebuild when the count matches and a round already exists. A rebuild
             // re-rolls which chamber is live.
             if (n == chambers && bullet) return;
-            chambers = Mathf.Clamp(n, 1, 6);
+            chambers = Mathf.Clamp(n, 1, RasputinStaticValues.rouletteChambers);
             // Only the "Chamber" children are removed; Pin stays on the cylinder.
             foreach (Transform c in cylinder)
                 if (c.name.StartsWith("Chamber")) Destroy(c.gameObject);
@@ -349,13 +349,13 @@ namespace EvriNia.Survivors.Rasputin.Components
                 case 1:
                     title.text = streak > 1 ? $"BANG!  x{streak}" : "BANG!";
                     title.color = BangColor;
-                    detail.text = $"-{Mathf.RoundToInt(25f)}% health, Unkillable {4f}s\n" +
+                    detail.text = $"-{Mathf.RoundToInt(RasputinStaticValues.rouletteSelfDamageFraction * 100f)}% health, Unkillable {RasputinStaticValues.unkillableDuration}s\n" +
                                   $"the shot explodes around you";
                     break;
                 default:
                     title.text = "GOLDEN ROUND!";
                     title.color = Gold;
-                    detail.text = $"{Mathf.RoundToInt(1500f)}% to the nearest enemy";
+                    detail.text = $"{Mathf.RoundToInt(RasputinStaticValues.goldenRoundCoefficient * 100f)}% to the nearest enemy";
                     break;
             }
             // A bang darkens the round as spent; a golden round stays gold. Clicks leave it as it

@@ -39,8 +39,8 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
                 var tracker = GetComponent<RasputinTracker>();
                 target = tracker ? tracker.GetTrackingTarget() : null;
                 // A dead or missing tracked target falls back to the enemy nearest the aim, within
-                // 45 degrees and 30 units.
-                if (!Alive(target)) target = RasputinTargeting.AimedEnemy(characterBody, GetAimRay(), 45f, 30f);
+                // 45 units and 30 degrees.
+                if (!Alive(target)) target = RasputinTargeting.AimedEnemy(characterBody, GetAimRay(), RasputinStaticValues.executionRange, RasputinStaticValues.executionTrackAngle);
             }
             PlayAnimation("FullBody, Override", "Execution", "Special.playbackRate", totalDuration, 0f);
             Util.PlaySound("Play_huntress_shift_mini_blink", gameObject);
@@ -52,7 +52,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
                 characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, totalDuration + 0.25f);
                 // The stun outlasts the state by a second so the target cannot turn around during
                 // the flurry.
-                Stun(target, totalDuration + 1f);
+                Stun(target, totalDuration + RasputinStaticValues.executionStunAfter);
             }
             // Only the authority moves the body; other clients see the blink through the network
             // transform.
@@ -211,7 +211,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             {
                 attacker = gameObject,
                 inflictor = gameObject,
-                damage = damageStat * (backstab ? 6f : 1.5f),
+                damage = damageStat * (backstab ? RasputinStaticValues.executionBackstabCoefficient : RasputinStaticValues.executionDamageCoefficient),
                 crit = crit,
                 procCoefficient = backstab ? 1f : 0.7f,
                 position = hitPosition,
@@ -242,7 +242,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             int tier = Mathf.Clamp(RasputinKit.CaseTier(characterBody), 0, 2);
             float threshold = RasputinStaticValues.executeThreshold[tier];
             // Bosses and champions need half the usual health fraction, so 0.2 becomes 0.1.
-            if (body.isBoss || body.isChampion) threshold *= 0.5f;
+            if (body.isBoss || body.isChampion) threshold *= RasputinStaticValues.executeBossMultiplier;
 
             if (hc.combinedHealthFraction <= threshold)
             {

@@ -46,7 +46,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             if (NetworkServer.active)
             {
                 characterBody.AddTimedBuff(RasputinBuffs.armorBuff, 1.2f);
-                characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, 0.4f);
+                characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, RasputinStaticValues.dashDuration);
             }
         }
 
@@ -113,7 +113,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
         {
             // Speed eases from 6x to 2.5x move speed over 0.4 s; Lerp clamps, so it stays 2.5x
             // after that.
-            dashSpeed = moveSpeedStat * Mathf.Lerp(6f, 2.5f, fixedAge / 0.4f);
+            dashSpeed = moveSpeedStat * Mathf.Lerp(RasputinStaticValues.dashInitialSpeedCoefficient, RasputinStaticValues.dashFinalSpeedCoefficient, fixedAge / RasputinStaticValues.dashDuration);
         }
 
         private void ApplyVelocity()
@@ -137,7 +137,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             }
 
             if (cameraTargetParams)
-                cameraTargetParams.fovOverride = Mathf.Lerp(dodgeFOV, 60f, fixedAge / 0.4f);
+                cameraTargetParams.fovOverride = Mathf.Lerp(dodgeFOV, 60f, fixedAge / RasputinStaticValues.dashDuration);
 
             ApplyVelocity();
 
@@ -145,7 +145,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             // authority spawns projectiles.
             if (!threw && fixedAge >= 0.14f) ThrowKnives();
 
-            if (isAuthority && fixedAge >= 0.4f) outer.SetNextStateToMain();
+            if (isAuthority && fixedAge >= RasputinStaticValues.dashDuration) outer.SetNextStateToMain();
         }
 
         private void ThrowKnives()
@@ -156,8 +156,8 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             if (!isAuthority || !RasputinAssets.dashKnifeProjectilePrefab || debugNoKnives) return;
 
             Vector3 origin = characterBody.corePosition + Vector3.up * 0.4f;
-            int knivesToThrow = 6;
-            var nearby = RasputinTargeting.NearbyEnemies(characterBody, origin, 45f, knivesToThrow);
+            int knivesToThrow = RasputinStaticValues.dashKnifeCount;
+            var nearby = RasputinTargeting.NearbyEnemies(characterBody, origin, RasputinStaticValues.dashKnifeRange, knivesToThrow);
             bool crit = RollCrit();
             for (int i = 0; i < knivesToThrow; i++)
             {
@@ -185,7 +185,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
                     position = origin,
                     rotation = Util.QuaternionSafeLookRotation(direction),
                     owner = gameObject,
-                    damage = damageStat * 1.5f,
+                    damage = damageStat * RasputinStaticValues.dashKnifeDamageCoefficient,
                     force = 150f,
                     crit = crit,
                     target = target ? target.gameObject : null
@@ -199,7 +199,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             if (isAuthority && characterMotor && dashDirection != Vector3.zero)
             {
                 // Leaves the dash carrying 1.3x move speed so it does not stop dead.
-                characterMotor.velocity = dashDirection * moveSpeedStat * 1.3f;
+                characterMotor.velocity = dashDirection * moveSpeedStat * RasputinStaticValues.dashExitSpeedCoefficient;
             }
             if (addedFallImmunity && characterBody)
                 characterBody.bodyFlags &= ~CharacterBody.BodyFlags.IgnoreFallDamage;

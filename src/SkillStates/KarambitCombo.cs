@@ -17,7 +17,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             bool hook = swingIndex == 2;
             hitboxGroupName = "KnifeGroup";
             damageType = DamageTypeCombo.GenericPrimary;
-            damageCoefficient = hook ? 3.6f : 2.2f;
+            damageCoefficient = hook ? RasputinStaticValues.karambitFinisherCoefficient : RasputinStaticValues.karambitDamageCoefficient;
             procCoefficient = 1f;
             pushForce = hook ? 700f : 250f;
             bonusForce = Vector3.zero;

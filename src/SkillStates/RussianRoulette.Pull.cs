@@ -63,7 +63,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             int adrenaline = body ? body.GetBuffCount(RasputinBuffs.adrenaline) : 0;
             // Example: 2 Adrenaline stacks gives 4 chambers, a 1 in 4 live chance; 5 or more
             // stacks clamp to 1 chamber, which always fires.
-            return Mathf.Max(1, 6 - adrenaline);
+            return Mathf.Max(1, RasputinStaticValues.rouletteChambers - adrenaline);
         }
 
         public static byte Roll(CharacterBody body)
@@ -129,19 +129,19 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
         public static int ClickGain(int streak) => 1 << Mathf.Clamp(streak - 1, 0, 3);
 
         /// <summary>Bang blast damage coefficient: grows with the Adrenaline lost and multiplies by the streak.</summary>
-        public static float BlastCoefficient(int adrenalineLost, int streak) => (4f + 1.5f * adrenalineLost) * Mathf.Max(1, streak);
+        public static float BlastCoefficient(int adrenalineLost, int streak) => (RasputinStaticValues.rouletteBlastCoefficient + RasputinStaticValues.rouletteBlastPerAdrenaline * adrenalineLost) * Mathf.Max(1, streak);
 
         private int ServerBlank()
         {
             int current = characterBody.GetBuffCount(RasputinBuffs.adrenaline);
             // Adrenaline is capped at 5, so the reported gain can be smaller than ClickGain, or
             // zero when already capped.
-            int target = Mathf.Min(current + ClickGain(streak), 5);
+            int target = Mathf.Min(current + ClickGain(streak), RasputinStaticValues.adrenalineMaxStacks);
             // All stacks are cleared and re-added so every stack gets a fresh 10 second timer.
             characterBody.ClearTimedBuffs(RasputinBuffs.adrenaline);
             for (int i = 0; i < target; i++)
             {
-                characterBody.AddTimedBuff(RasputinBuffs.adrenaline, 10f);
+                characterBody.AddTimedBuff(RasputinBuffs.adrenaline, RasputinStaticValues.adrenalineDuration);
             }
             return target - current;
         }
@@ -161,7 +161,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
                 baseDamage = damageStat * coefficient,
                 baseForce = 1500f,
                 bonusForce = Vector3.up * 600f,
-                radius = 10f,
+                radius = RasputinStaticValues.rouletteBlastRadius,
                 position = characterBody.corePosition,
                 falloffModel = BlastAttack.FalloffModel.None,
                 procCoefficient = 1f,
@@ -170,7 +170,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
             }.Fire();
 
-            if (RasputinAssets.rouletteBlastEffect) EffectManager.SpawnEffect(RasputinAssets.rouletteBlastEffect, new EffectData { origin = characterBody.corePosition, scale = 10f }, true);
+            if (RasputinAssets.rouletteBlastEffect) EffectManager.SpawnEffect(RasputinAssets.rouletteBlastEffect, new EffectData { origin = characterBody.corePosition, scale = RasputinStaticValues.rouletteBlastRadius }, true);
             ServerSelfShot();
             return coefficient;
         }
@@ -181,7 +181,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             characterBody.ClearTimedBuffs(RasputinBuffs.adrenaline);
             // The unkillable buff is added before the self-damage; NonLethal on the hit also keeps
             // it from killing.
-            characterBody.AddTimedBuff(RasputinBuffs.unkillable, 4f);
+            characterBody.AddTimedBuff(RasputinBuffs.unkillable, RasputinStaticValues.unkillableDuration);
             HealthComponent health = characterBody.healthComponent;
             if (health)
             {
@@ -191,7 +191,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
                 {
                     attacker = null,
                     inflictor = gameObject,
-                    damage = health.fullCombinedHealth * 0.25f,
+                    damage = health.fullCombinedHealth * RasputinStaticValues.rouletteSelfDamageFraction,
                     crit = false,
                     procCoefficient = 0f,
                     position = characterBody.corePosition,
@@ -208,8 +208,8 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             characterBody.ClearTimedBuffs(RasputinBuffs.adrenaline);
 
             // Without an aimed target, fall back to the nearest enemy within 60 m.
-            HurtBox target = RasputinTargeting.AimedEnemy(characterBody, GetAimRay(), 60f, 30f);
-            if (!target) target = RasputinTargeting.NearbyEnemies(characterBody, characterBody.corePosition, 60f, 1).FirstOrDefault();
+            HurtBox target = RasputinTargeting.AimedEnemy(characterBody, GetAimRay(), RasputinStaticValues.goldenRoundRange, 30f);
+            if (!target) target = RasputinTargeting.NearbyEnemies(characterBody, characterBody.corePosition, RasputinStaticValues.goldenRoundRange, 1).FirstOrDefault();
             // With no target the shot is spent and the stacks are already gone.
             if (!target || !target.healthComponent) return;
 
@@ -218,7 +218,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             {
                 attacker = gameObject,
                 inflictor = gameObject,
-                damage = damageStat * 15f,
+                damage = damageStat * RasputinStaticValues.goldenRoundCoefficient,
                 crit = RollCrit(),
                 procCoefficient = 1f,
                 position = victim,

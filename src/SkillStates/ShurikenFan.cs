@@ -42,7 +42,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
         {
             // Max guards a negative tier (no case), keeping at least 3 stars; a legendary case
             // gives 5.
-            return 3 + Mathf.Max(0, RasputinKit.CaseTier(body));
+            return RasputinStaticValues.shurikenCount + Mathf.Max(0, RasputinKit.CaseTier(body));
         }
 
         private void Fire()
@@ -58,7 +58,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             for (int i = 0; i < count; i++)
             {
                 // Centres the fan on the aim: with 3 stars the angles are -9, 0 and 9 degrees.
-                float angle = (i - (count - 1) * 0.5f) * 9f;
+                float angle = (i - (count - 1) * 0.5f) * RasputinStaticValues.shurikenSpread;
                 Vector3 direction = Quaternion.AngleAxis(angle, Vector3.up) * aimRay.direction;
 
                 FireProjectileInfo info = default(FireProjectileInfo);
@@ -66,7 +66,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
                 info.position = aimRay.origin;
                 info.rotation = Util.QuaternionSafeLookRotation(direction);
                 info.owner = this.gameObject;
-                info.damage = this.damageStat * 1.6f;
+                info.damage = this.damageStat * RasputinStaticValues.shurikenDamageCoefficient;
                 info.force = 150f;
                 info.crit = crit;
                 ProjectileManager.instance.FireProjectile(info);

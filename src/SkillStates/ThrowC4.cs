@@ -8,7 +8,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
         /// <summary>
         /// Largest coefficient of the throws, with 2000 force on the charge.
         /// </summary>
-        protected override float DamageCoefficient => 20f;
+        protected override float DamageCoefficient => RasputinStaticValues.c4DamageCoefficient;
         protected override string ThrowSound => "Play_item_proc_stickyBomb_activate";
         /// <summary>
         /// Null skips the pin sound; the base checks for null or empty.

@@ -8,6 +8,6 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
         /// <summary>
         /// Deals 2x damage on impact.
         /// </summary>
-        protected override float DamageCoefficient => 2f;
+        protected override float DamageCoefficient => RasputinStaticValues.flashDamageCoefficient;
     }
 }

@@ -20,7 +20,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
         public override void OnEnter()
         {
             base.OnEnter();
-            this.duration = 0.45f / this.attackSpeedStat;
+            this.duration = RasputinStaticValues.kunaiBaseDuration / this.attackSpeedStat;
             this.StartAimMode(2f, false);
 
             base.PlayAnimation("Gesture, Override", "ThrowKunai", "Throw.playbackRate", this.duration * 1.3f, 0f);
@@ -34,7 +34,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
                 {
                     // Stamped at entry, so each throw, whether it crits or not, restarts the
                     // one-second wait.
-                    this.tap = Time.time - weapon.lastKunaiTime >= 1f;
+                    this.tap = Time.time - weapon.lastKunaiTime >= RasputinStaticValues.kunaiTapWindow;
                     weapon.lastKunaiTime = Time.time;
                 }
             }
@@ -61,7 +61,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
             info.position = aimRay.origin;
             info.rotation = Util.QuaternionSafeLookRotation(aimRay.direction);
             info.owner = this.gameObject;
-            info.damage = this.damageStat * 1.6f;
+            info.damage = this.damageStat * RasputinStaticValues.kunaiDamageCoefficient;
             info.force = 100f;
             // A pause throw skips the crit roll entirely.
             info.crit = this.tap || this.RollCrit();

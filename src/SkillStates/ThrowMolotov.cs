@@ -8,7 +8,7 @@ namespace EvriNia.Survivors.Rasputin.SkillStates
         /// <summary>
         /// Low impact damage; its hit sounds and steeper arc are set below.
         /// </summary>
-        protected override float DamageCoefficient => 1f;
+        protected override float DamageCoefficient => RasputinStaticValues.molotovDamageCoefficient;
         protected override string ThrowSound => "Play_item_use_molotov_throw";
         protected override string PinSound => "Play_bandit2_m1_reload_bullet";
         protected override string ReleaseSound => "Play_fireballsOnHit_shoot";
