@@ -182,7 +182,7 @@ namespace EvriNia.Survivors.Rasputin
             // Skips self-damage and dead or missing attackers, so there is always a health
             // component to heal.
             if (!attacker || attacker == report.victimBody || !attacker.healthComponent || !attacker.healthComponent.alive) return;
-            if ((report.damageInfo.damageType & (DamageTypeCombo)DamageType.DoT) != 0 || report.damageDealt <= 0f) return;
+            if ((report.damageInfo.damageType & DamageType.DoT) != 0 || report.damageDealt <= 0f) return;
             var v = Current(attacker);
             if (v == null || v.lifesteal <= 0f) return;
             // With 0.08 lifesteal, a 250-damage hit heals 20.

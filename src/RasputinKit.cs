@@ -285,8 +285,8 @@ namespace EvriNia.Survivors.Rasputin
                 }
 
                 Vector3 eyes = body.inputBank ? body.inputBank.aimOrigin : body.corePosition;
-                Vector3 toOverlay = center - eyes;
-                float distance2 = toOverlay.sqrMagnitude;
+                Vector3 toCenter = center - eyes;
+                float distance2 = toCenter.sqrMagnitude;
                 if (distance2 > range2)
                 {
                     continue;
@@ -297,14 +297,14 @@ namespace EvriNia.Survivors.Rasputin
                 if (distance2 > blast2)
                 {
                     Vector3 forward = body.inputBank ? body.inputBank.aimDirection : body.transform.forward;
-                    if (Vector3.Angle(forward, toOverlay) > facingAngle)
+                    if (Vector3.Angle(forward, toCenter) > facingAngle)
                     {
                         continue;
                     }
 
                     // The line of sight is sampled half a unit short of the centre so that the
                     // surface the grenade rests on does not block it.
-                    Vector3 sample = center - toOverlay.normalized * 0.5f;
+                    Vector3 sample = center - toCenter.normalized * 0.5f;
                     if (Physics.Linecast(eyes, sample, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
                     {
                         continue;

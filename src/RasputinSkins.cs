@@ -109,8 +109,8 @@ namespace EvriNia.Survivors.Rasputin
 
                 if (!string.IsNullOrEmpty(alt.mesh))
                 {
-                    Mesh hairMesh = bundle.LoadAsset<Mesh>(alt.mesh);
-                    if (hairMesh)
+                    Mesh bodyMesh = bundle.LoadAsset<Mesh>(alt.mesh);
+                    if (bodyMesh)
                     {
                         var replacements = new List<SkinDef.MeshReplacement>();
                         // Only the renderer named RasputinMesh has its mesh swapped.
@@ -121,7 +121,7 @@ namespace EvriNia.Survivors.Rasputin
                                 replacements.Add(new SkinDef.MeshReplacement
                                 {
                                     renderer = info.renderer,
-                                    mesh = hairMesh,
+                                    mesh = bodyMesh,
                                 });
                             }
                         }

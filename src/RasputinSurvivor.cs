@@ -177,7 +177,7 @@ namespace EvriNia.Survivors.Rasputin
             AddPassiveSkill();
             AddPrimarySkills();
             AddSecondarySkills();
-            AddUtiitySkills();
+            AddUtilitySkills();
             AddSpecialSkills();
         }
 
@@ -300,7 +300,7 @@ namespace EvriNia.Survivors.Rasputin
             Skills.AddSecondarySkills(bodyPrefab, shurikenSkill, flashbangSkill, molotovSkill);
         }
 
-        private void AddUtiitySkills()
+        private void AddUtilitySkills()
         {
             Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, SkillSlot.Utility);
 

@@ -27,7 +27,7 @@ namespace EvriNia.Survivors.Rasputin
         /// </summary>
         public static void Init()
         {
-            masterySkinUnlockableDef = Modules.Content.CreateAndAddUnlockbleDef(RasputinTokens.Prefix + "masteryUnlockable",
+            masterySkinUnlockableDef = Modules.Content.CreateAndAddUnlockableDef(RasputinTokens.Prefix + "masteryUnlockable",
                 Tokens.GetAchievementNameToken(RasputinTokens.Prefix + "masteryAchievement"),
                 CharacterBase<RasputinSurvivor>.instance.assetBundle.LoadAsset<Sprite>("texMasteryAchievement"));
         }

@@ -133,9 +133,9 @@ namespace EvriNia.Survivors.Rasputin.Components
             RasputinCaseVariants.GrantServer(this.body, variant);
             // Recorded per stage so a respawn re-grants this case instead of opening a new one.
             CharacterMaster owner = this.body.master;
-            if ((bool)owner)
+            if (owner)
             {
-                opened[owner] = ((bool)Run.instance ? Run.instance.stageClearCount : 0, variant.index);
+                opened[owner] = (Run.instance ? Run.instance.stageClearCount : 0, variant.index);
             }
             Chat.SimpleChatMessage chat = new Chat.SimpleChatMessage();
             chat.baseToken = $"<color=#{TierColors[tier]}>{Util.EscapeRichTextForTextMeshPro(this.body.GetUserName())} unboxed a {TierNames[tier]} case: <b>{variant.name}</b></color> <color=#D8DCE4>({variant.StatText(", ")})</color>";
@@ -150,7 +150,7 @@ namespace EvriNia.Survivors.Rasputin.Components
             this.pendingTier = -1;
             RasputinCaseVariants.GrantServer(this.body, variant);
             // Records the forced case so a respawn this stage re-grants it.
-            if (this.body.master) opened[this.body.master] = ((bool)Run.instance ? Run.instance.stageClearCount : 0, variant.index);
+            if (this.body.master) opened[this.body.master] = (Run.instance ? Run.instance.stageClearCount : 0, variant.index);
         }
 
         private bool IsLocalPlayer => this.body.isPlayerControlled && this.body.hasEffectiveAuthority;

@@ -229,11 +229,11 @@ namespace EvriNia.Survivors.Rasputin.Components
             // This is the index of the tile under the marker, which is 380 px, or half of StripW,
             // from the strip's left edge. For example, with pos = 1000: (1000 + 380) / 110 = 12.5,
             // so tile 12.
-            int finalPixel = Mathf.FloorToInt((pos + 380f) / pitch);
+            int centre = Mathf.FloorToInt((pos + 380f) / pitch);
             // The winning tile is placed 14 tiles ahead so the reel keeps travelling while it
             // slows. The cap of TileCount - 3 keeps the +2 neighbour within the 110 tiles (107 + 2
             // = 109).
-            finalIndex = Mathf.Min(finalPixel + 14, TileCount - 3);
+            finalIndex = Mathf.Min(centre + 14, TileCount - 3);
             SetTile(finalIndex, tier);
             int[] decoys =
             {
@@ -311,8 +311,7 @@ namespace EvriNia.Survivors.Rasputin.Components
                 // 3300 is exactly 30 tile pitches (30 * 110), so jumping back by it keeps the same
                 // pattern under the marker. At the 9900 cap the window's right edge is 10660,
                 // still inside the 12100 px strip.
-                float cap = 9900f;
-                if (pos > cap) pos -= 3300f;
+                if (pos > 9900f) pos -= 3300f;
                 // If Resolve never arrives, the reel removes itself after 8 seconds.
                 if (age > Timeout) Destroy(gameObject);
             }
@@ -343,7 +342,7 @@ namespace EvriNia.Survivors.Rasputin.Components
                 {
                     // The card scales from 0.4 up to 1.15 in 0.12 s, then eases back to 1 by 0.25
                     // s.
-                    float bs = since < 0.12f ? Mathf.Lerp(BannerFade, 1.15f, since / 0.12f)
+                    float bs = since < 0.12f ? Mathf.Lerp(0.4f, 1.15f, since / 0.12f)
                              : since < 0.25f ? Mathf.Lerp(1.15f, 1f, (since - 0.12f) / 0.13f)
                              : 1f;
                     banner.localScale = Vector3.one * bs;

@@ -556,7 +556,7 @@ namespace EvriNia.Survivors.Rasputin.Components
         }
 
         //=== flip dash ===
-        // The pure dash math: "dx,dy,dz,mx,mz[,usedWasd]" -> the applied direction, without moving anyone.
+        // The pure dash math: "dx,dy,dz,mx,mz[,grounded]" -> the applied direction, without moving anyone.
         public static string DashMath(string arg)
         {
             string[] a = arg.Split(',');
@@ -695,9 +695,9 @@ namespace EvriNia.Survivors.Rasputin.Components
                 tex.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
                 RenderTexture.active = null;
 
-                string dir2 = Path.Combine(Paths.BepInExRootPath, "devout");
-                Directory.CreateDirectory(dir2);
-                File.WriteAllBytes(Path.Combine(dir2, a[0] + ".png"), tex.EncodeToPNG());
+                string outDir = Path.Combine(Paths.BepInExRootPath, "devout");
+                Directory.CreateDirectory(outDir);
+                File.WriteAllBytes(Path.Combine(outDir, a[0] + ".png"), tex.EncodeToPNG());
 
                 cam.targetTexture = null;
             }
@@ -738,8 +738,7 @@ namespace EvriNia.Survivors.Rasputin.Components
                   .Append('@').Append(st.normalizedTime.ToString("F2", Inv)).Append(' ');
             }
             sb.Append("| props:");
-            Transform[] xs = model.GetComponentsInChildren<Transform>(true);
-            foreach (Transform t in xs)
+            foreach (Transform t in model.GetComponentsInChildren<Transform>(true))
             {
                 if (!t.name.EndsWith("_r") && !t.name.EndsWith("_l")) continue;
                 if (!new[] {"gun_r", "knife_r", "flash_r", "smoke_r", "molotov_r", "c4_r", "pin_l", "lighter_l"}.Contains(t.name)) continue;

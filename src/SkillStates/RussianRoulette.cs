@@ -9,7 +9,7 @@ using Random = UnityEngine.Random;
 
 namespace EvriNia.Survivors.Rasputin.SkillStates
 {
-    // M1 — six chambers, one fewer for each stacked blank. The outcome is
+    // Special — six chambers, one fewer for each Adrenaline stack. The outcome is
     // rolled on entry and resolves at triggerTime, so you don't learn which
     // outcome you'll get until that flash.
     public partial class RussianRoulette : BaseSkillState

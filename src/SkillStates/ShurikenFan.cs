@@ -9,7 +9,7 @@ using UnityEngine.Networking;
 namespace EvriNia.Survivors.Rasputin.SkillStates
 {
     /// <summary>
-    /// Primary attack: throws a horizontal fan of star projectiles, one more per case tier.
+    /// Secondary skill: throws a horizontal fan of star projectiles, one more per case tier.
     /// </summary>
     public class ShurikenFan : BaseSkillState
     {
